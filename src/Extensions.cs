@@ -35,7 +35,7 @@ public static class Extensions
 
         return coro;
     }
-    public static Coroutine Process<T>(this MonoBehaviour script, float duration, float delay, Action<float, T[]> step, AnimationCurve curve, params T[] args)
+    public static Coroutine Process<T>(this MonoBehaviour script, float duration, float delay, Action<float, T[]> step, AnimationCurve curve = null, params T[] args)
     {
         return script.StartCoroutine(Toolkit.DefaultCoroutine(duration, delay, new StandardCoroutineStep<T>((float t, T[] o) => { step(t, o); }), null, curve, args));
     }

@@ -224,6 +224,22 @@ public class TextWithEvents : Text
 		}
 	}
 
+	/// <summary>
+	/// Takes the font, material, colour and size scale of a character's style; an unset font or
+	/// material keeps the current one.
+	/// </summary>
+	public void ApplyFontStyle(Swing.ELRIVIO.CharacterFontStyle _style)
+	{
+		if (_style == null)
+			return;
+		if (_style.font != null)
+			font = _style.font;
+		if (_style.fontMaterial != null)
+			material = _style.fontMaterial;
+		color = _style.fontColor;
+		fontSize = Mathf.RoundToInt(fontSize * _style.fontScale);
+	}
+
 	public void BuildLinkTable()
 	{
 		allTextButtons = GetComponentsInChildren<TextButton>();

@@ -104,7 +104,7 @@ namespace Swing.ELRIVIO {
         {
             float vol = sources[id].volume;
 
-            this.Process(duration, (i, j) => { sources[id].volume = (1 - i) * sources[id].volume; });
+            this.Process<bool>(duration, 0, (i, j) => { sources[id].volume = (1 - i) * sources[id].volume; });
 
             this.Schedule(() => { sources[id].Stop(); }, duration);
         }

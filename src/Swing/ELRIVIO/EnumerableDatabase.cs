@@ -17,7 +17,7 @@ namespace Swing.ELRIVIO
     /// </summary>
     Dictionary<string, List<DataElement>> finder;
 
-    public EnumerableDatabase(string _name, object _value) : base(_name, _value) { }
+    public EnumerableDatabase(string _name, object _value = null) : base(_name, _value) { }
 
     public int GetInstanceId(string _attribute, int _number = 0)
     {

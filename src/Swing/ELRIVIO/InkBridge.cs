@@ -143,7 +143,7 @@ namespace Swing.ELRIVIO
             story.BindExternalFunction<int>("ext_GetLocationTemplateDeck", ink_GetLocationTemplateDeck);
             story.BindExternalFunctionGeneral("ext_Random", ink_RandomHash);
             story.BindExternalFunction<float>("ext_Floor", ink_Floor);
-            if (Debugger.IsAttached)
+            if (System.Diagnostics.Debugger.IsAttached)
                 UnityEngine.Debug.Log("Debugger Is Attached!");
         }
 

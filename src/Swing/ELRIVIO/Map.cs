@@ -1079,7 +1079,7 @@ namespace Swing.ELRIVIO
             int[] sides = FillSidesArray(x, y);
 
             if (t != null)
-                t.Resolve(sides);
+                t.Resolve(sides, null);
 
             // t is used here even when the null check above skipped it. Only cells that own a
             // tileset call this method.

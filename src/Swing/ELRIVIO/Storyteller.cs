@@ -53,7 +53,7 @@ namespace Swing.ELRIVIO
 			foreach (var questDesc in questDescriptions)
 			{
 				var quest = questDesc.Build();
-				encounters.AddNewToken(quest, questDesc.weight);
+				encounters.AddNewToken(quest, questDesc.weight, -1, -1);
 			}
 		}
 

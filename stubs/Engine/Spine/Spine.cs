@@ -51,6 +51,11 @@ namespace Spine.Unity
     public class SkeletonAnimation : MonoBehaviour
     {
         public Spine.AnimationState AnimationState = new Spine.AnimationState();
+
+        public Spine.AnimationState state
+        {
+            get { return AnimationState; }
+        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -251,6 +251,13 @@ namespace UnityEngine
             return o;
         }
 
+        /// <summary>The serializer builds objects without a constructor when they have no empty one.</summary>
+        private static object New(Type _type)
+        {
+            return _type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(_type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(_type);
+        }
+
         public static IEnumerable<FieldInfo> SerializedFields(Type _type)
         {
             for (Type t = _type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
@@ -302,9 +309,9 @@ namespace UnityEngine
                 {
                     f.SetValue(_o, Activator.CreateInstance(ft));
                 }
-                else if (IsSerializableClass(ft) && !ft.IsAbstract && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                else if (IsSerializableClass(ft) && !ft.IsAbstract)
                 {
-                    object inner = Activator.CreateInstance(ft, true);
+                    object inner = New(ft);
                     FillDefaults(inner, _depth + 1);
                     f.SetValue(_o, inner);
                 }
@@ -366,7 +373,7 @@ namespace UnityEngine
             }
             if (IsSerializableClass(_v.GetType()))
             {
-                object copy = Activator.CreateInstance(_v.GetType(), true);
+                object copy = New(_v.GetType());
                 foreach (FieldInfo f in SerializedFields(_v.GetType()))
                 {
                     f.SetValue(copy, CloneValue(f.GetValue(_v), _map, _depth + 1));

@@ -305,6 +305,20 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>The GUI event of OnGUI: the mouse in GUI coordinates (y from the top).</summary>
+    public sealed class Event
+    {
+        public static Event current
+        {
+            get { return new Event(); }
+        }
+
+        public Vector2 mousePosition
+        {
+            get { return new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y); }
+        }
+    }
+
     public static class Screen
     {
         public static int width = 1280;

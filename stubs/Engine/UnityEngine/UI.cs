@@ -22,6 +22,11 @@ namespace UnityEngine
         {
             get { return new Rect(0, 0, Screen.width, Screen.height); }
         }
+
+        /// <summary>Lays out the canvases: nothing to do, as layout is not computed here.</summary>
+        public static void ForceUpdateCanvases()
+        {
+        }
     }
 
     /// <summary>Fades and blocks the UI below it; the host's clicks respect interactable and blocksRaycasts.</summary>
@@ -410,7 +415,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>A control the player can use; the host's presses respect interactable.</summary>
-    public class Selectable : MonoBehaviour
+    public class Selectable : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
         public bool interactable = true;
         public ColorBlock colors = ColorBlock.defaultColorBlock;
@@ -420,6 +425,14 @@ namespace UnityEngine.UI
         {
             get { return targetGraphic as Image; }
             set { targetGraphic = value; }
+        }
+
+        public virtual void OnPointerEnter(PointerEventData _eventData)
+        {
+        }
+
+        public virtual void OnPointerExit(PointerEventData _eventData)
+        {
         }
 
         /// <summary>Interactable itself and under every CanvasGroup above it.</summary>
