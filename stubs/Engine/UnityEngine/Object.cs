@@ -17,7 +17,7 @@ namespace UnityEngine
         internal bool destroyed;
         internal bool destroyQueued;
         private static int nextId = 1;
-        private readonly int instanceId = nextId++;
+        private int instanceId = nextId++;
 
         public HideFlags hideFlags;
 
@@ -161,6 +161,12 @@ namespace UnityEngine
                 copy.name = so.name + "(Clone)";
                 return copy;
             }
+            if (!(_original is Component) && !(_original is GameObject))
+            {
+                Object asset = _original.CopyAsset();
+                asset.name = _original.name + "(Clone)";
+                return asset;
+            }
             GameObject source = _original is Component c ? c.gameObject : (GameObject)_original;
             var map = new Dictionary<object, object>();
             GameObject clone = CloneTree(source, map);
@@ -225,6 +231,14 @@ namespace UnityEngine
         }
 
         #endregion
+
+        /// <summary>A copy of an asset such as a material or a texture.</summary>
+        internal virtual Object CopyAsset()
+        {
+            var copy = (Object)MemberwiseClone();
+            copy.instanceId = nextId++;
+            return copy;
+        }
 
         #region Find
 

@@ -202,10 +202,23 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>True while a coroutine or a delayed call waits on the clock.</summary>
-        public static bool Busy
+        /// <summary>Unloads the scene: every object is destroyed at once and the clock starts again.</summary>
+        public static void Reset()
         {
-            get { return coroutines.Any(c => !c.done) || delayed.Count > 0; }
+            foreach (GameObject g in GameObject.all.Where(g => g.transform.parent == null).ToList())
+            {
+                g.DestroyNow();
+            }
+            GameObject.all.Clear();
+            behaviours.Clear();
+            coroutines.Clear();
+            destroyQueue.Clear();
+            delayed.Clear();
+            Time.time = 0f;
+            Time.frameCount = 0;
+            GUI.labels.Clear();
+            Debug.lines.Clear();
+            Input.EndFrame();
         }
     }
 

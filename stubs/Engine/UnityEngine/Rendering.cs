@@ -39,6 +39,11 @@ namespace UnityEngine
             others = new Dictionary<string, object>(_source.others);
         }
 
+        internal override Object CopyAsset()
+        {
+            return new Material(this);
+        }
+
         public float GetFloat(string _name)
         {
             return floats.TryGetValue(_name, out float f) ? f : 0f;
@@ -291,9 +296,25 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
+        private Material shared;
+        private Material own;
+
         public bool enabled = true;
-        public Material material;
-        public Material sharedMaterial;
+
+        /// <summary>The material shared with other renderers; a default one until set.</summary>
+        public Material sharedMaterial
+        {
+            get { return shared ?? (shared = new Material(Shader.Find("Sprites/Default"))); }
+            set { shared = value; own = null; }
+        }
+
+        /// <summary>This renderer's own copy of its material, made on first use.</summary>
+        public Material material
+        {
+            get { return own ?? (own = new Material(sharedMaterial)); }
+            set { own = value; }
+        }
+
         public int sortingOrder;
         public string sortingLayerName = "Default";
     }

@@ -243,6 +243,7 @@ namespace UnityEngine.UI
     /// <summary>Something drawn in the UI: a colour and a material, never drawn here.</summary>
     public abstract class Graphic : MonoBehaviour
     {
+        [SerializeField]
         private Material materialField;
 
         public Color color = Color.white;
@@ -323,6 +324,7 @@ namespace UnityEngine.UI
     /// <summary>A text: the string is kept; no glyphs are laid out.</summary>
     public class Text : MaskableGraphic
     {
+        [SerializeField]
         private string textField = "";
 
         public Font font;

@@ -1,0 +1,4 @@
+// The rune ritual (job 8).
+=== ritual ===
+The runes are silent.
+-> camp

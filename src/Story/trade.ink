@@ -1,0 +1,4 @@
+// Trade (job 7).
+=== trade ===
+Nobody is selling today.
+-> camp

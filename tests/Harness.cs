@@ -1,0 +1,57 @@
+using System.IO;
+using Player;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>Starts a scene as the Player does and plays commands on it.</summary>
+    public sealed class Session
+    {
+        public readonly Host host;
+        public readonly StringWriter output = new StringWriter();
+        public GameScene game;
+
+        private Session()
+        {
+            host = new Host(output);
+        }
+
+        /// <summary>The game scene with its story, settled on the start screen.</summary>
+        public static Session Game()
+        {
+            PlayerLoop.Reset();
+            Debug.echo = false;
+            var session = new Session();
+            session.game = GameScene.Build(Program.Story("game.json"));
+            session.host.Settle();
+            return session;
+        }
+
+        /// <summary>Runs each command line and returns what the last one printed.</summary>
+        public string Do(params string[] _commands)
+        {
+            foreach (string command in _commands)
+            {
+                output.GetStringBuilder().Clear();
+                host.Run(command);
+            }
+            return output.ToString();
+        }
+
+        /// <summary>Presses the button whose label holds that text.</summary>
+        public string Choose(string _label)
+        {
+            foreach (string line in host.Look().Split('\n'))
+            {
+                if (line.StartsWith("(") && line.Contains(_label))
+                {
+                    return Do("press " + line.Substring(1, line.IndexOf(')') - 1));
+                }
+            }
+            throw new Xunit.Sdk.XunitException("no button \"" + _label + "\" in:\n" + host.Look());
+        }
+    }
+}
