@@ -11,6 +11,10 @@ namespace Player
     {
         public Capsule capsule;
 
+        /// <summary>
+        /// A trigger zone at the capsule's bottom. The two zones are a rune's width apart, so a
+        /// rune falls into one or the other, never both.
+        /// </summary>
         private CapsuleZone Zone(string _name, Transform _parent, float _x)
         {
             GameObject zone = Node(_name, _parent);
@@ -31,8 +35,8 @@ namespace Player
             capsule.capsuleCam = Add<Camera>(Node("CapsuleCam", holder.transform).transform);
             capsule.runeSpawnPoint = Node("RuneSpawn", capsuleV.transform);
             capsule.runeSpawnPoint.transform.localPosition = new Vector3(0f, 4f, 0f);
-            capsule.goodZone = Zone("GoodZone", capsuleV.transform, -1f);
-            capsule.badZone = Zone("BadZone", capsuleV.transform, 1f);
+            capsule.goodZone = Zone("GoodZone", capsuleV.transform, -1.25f);
+            capsule.badZone = Zone("BadZone", capsuleV.transform, 1.25f);
             capsule.spawnSpread = 1.5f;
             capsule.runeLights = Enumerable.Range(0, 12).Select(i => Add<SpriteRenderer>(Node("RuneLight" + i, capsuleV.transform).transform)).ToArray();
             capsule.capsuleInsertMat = Mat("Capsule insert");
@@ -43,7 +47,7 @@ namespace Player
             capsule.showInsertCurve = Linear();
             capsule.hideInsertCurve = Linear();
             capsule.needleCurve = Linear();
-            capsule.multiplier = 1f;
+            capsule.multiplier = 10f;
             capsule.hiddenY = -10f;
 
             GameObject rune = Prefab("FallingRune");
@@ -55,6 +59,10 @@ namespace Player
             falling.badSprite = BlankSprite("bad rune");
             falling.noBounceMaterial = new PhysicsMaterial2D { name = "no bounce" };
             capsule.runePrefab = rune;
+
+            CapsuleReadout readout = Add<CapsuleReadout>(holder.transform);
+            readout.capsule = capsule;
+            readout.text = Add<Text>(holder.transform);
 
             manager.capsule = capsule;
             sceneManager.capsule = capsule;
@@ -68,14 +76,19 @@ namespace Player
             button.targetGraphic = image;
             ObjectButton ob = Add<ObjectButton>(cell);
             ob.button = button;
-            ob.image = image;
+            // The tint of a selection goes on the cell, the hover fade on the item's picture.
+            ob.image = UI<Image>("ItemImage", cell);
             ob.text = Label("Text", cell);
             ob.minAlpha = 0.5f;
             ob.maxAlpha = 1f;
+            ob.selectColor = Color.cyan;
             DealItem item = Add<DealItem>(cell);
             item.dealContent = ob.text;
-            item.dealContentImage = UI<Image>("ItemImage", cell);
+            item.dealContentImage = ob.image;
             item.objectButton = ob;
+            DealCellReadout readout = Add<DealCellReadout>(cell);
+            readout.cell = item;
+            readout.text = Label("Value", cell);
             return item;
         }
 
@@ -108,7 +121,61 @@ namespace Player
             deal.validateCheck = UI<Image>("ValidateCheck", deal.validate.transform);
             deal.exit = NewButton("Exit", board, "Leave");
             deal.itemCellPrefab = DealCellPrefab();
+            DealGaugeReadout readout = Add<DealGaugeReadout>(board);
+            readout.board = deal;
+            readout.text = Label("Gauge", board);
             return deal;
         }
     }
+
+    #region Readouts: what the capsule and the dealboard show, as text for the console
+
+    /// <summary>The capsule while it is out: the needle's angle, the rune lights still on, the runes that fell.</summary>
+    public class CapsuleReadout : MonoBehaviour
+    {
+        public Capsule capsule;
+        public Text text;
+
+        private void LateUpdate()
+        {
+            if (capsule.stowed)
+            {
+                text.text = "";
+                return;
+            }
+            float angle = capsule.needle.transform.eulerAngles.z;
+            FallingRune[] runes = capsule.GetComponentsInChildren<FallingRune>();
+            int good = runes.Count(r => r.GetComponent<SpriteRenderer>().sprite == r.goodSprite);
+            int bad = runes.Count(r => r.GetComponent<SpriteRenderer>().sprite == r.badSprite);
+            text.text = "Capsule: needle " + Mathf.RoundToInt(angle > 180f ? angle - 360f : angle) + " deg, "
+                + capsule.runeLights.Count(l => l.enabled) + " rune lights, runes: " + good + " good, " + bad + " bad, " + (runes.Length - good - bad) + " blank";
+        }
+    }
+
+    /// <summary>A dealboard cell's value after the modifiers, and whether its tint shows it selected.</summary>
+    public class DealCellReadout : MonoBehaviour
+    {
+        public DealItem cell;
+        public Text text;
+
+        private void LateUpdate()
+        {
+            ObjectButton ob = cell.objectButton;
+            text.text = cell.ItemValue.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + (ob.button.image.color == ob.selectColor ? " [selected]" : "");
+        }
+    }
+
+    /// <summary>The dealboard's gauge: its positive side's fill, half when the two sides weigh the same.</summary>
+    public class DealGaugeReadout : MonoBehaviour
+    {
+        public Dealboard board;
+        public Text text;
+
+        private void LateUpdate()
+        {
+            text.text = "Gauge: " + Mathf.RoundToInt(board.gaugePositive.fillAmount * 100f) + "%";
+        }
+    }
+
+    #endregion
 }

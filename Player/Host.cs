@@ -21,6 +21,8 @@ namespace Player
 
         private readonly TextWriter output;
         private List<GameObject> targets = new List<GameObject>();
+        private List<string> flashes = new List<string>();
+        private GameObject dragged;
 
         public Host(TextWriter _output)
         {
@@ -46,7 +48,8 @@ namespace Player
                     output.Write(Look());
                     return true;
                 case "press":
-                    Button button = Target(words, 1)?.GetComponent<Button>();
+                    Look();
+            Button button = Target(words, 1)?.GetComponent<Button>();
                     if (button == null || !button.Press())
                     {
                         output.WriteLine("(nothing to press there)");
@@ -73,10 +76,10 @@ namespace Player
                     Send<IPointerExitHandler>(words, (h, d) => h.OnPointerExit(d));
                     break;
                 case "drag":
-                    Send<IBeginDragHandler>(words, (h, d) => h.OnBeginDrag(d));
+                    Drag(words);
                     break;
                 case "drop":
-                    Send<IEndDragHandler>(words, (h, d) => h.OnEndDrag(d));
+                    Drop(words);
                     break;
                 case "wait":
                     PlayerLoop.Run(Number(words[1]));
@@ -88,6 +91,7 @@ namespace Player
             }
             Settle();
             output.Write(Look());
+            flashes.ForEach(l => output.WriteLine("[briefly] " + l));
             return true;
         }
 
@@ -112,6 +116,7 @@ namespace Player
 
         private void Send<T>(string[] _words, Action<T, PointerEventData> _call) where T : IEventSystemHandler
         {
+            Look();
             GameObject target = Target(_words, 1);
             if (target == null || !ExecuteEvents.Execute(target, Pointer(), _call))
             {
@@ -119,24 +124,95 @@ namespace Player
             }
         }
 
-        /// <summary>Runs frames until what the player sees has stayed the same for a second.</summary>
+        /// <summary>A drag begins on target N, as the event system begins one: the press, then the start of the drag.</summary>
+        private void Drag(string[] _words)
+        {
+            Look();
+            GameObject target = Target(_words, 1);
+            dragged = null;
+            if (target != null && ExecuteEvents.CanReceive(target))
+            {
+                PointerEventData data = Pointer();
+                if (Handle<IPointerDownHandler>(target, h => h.OnPointerDown(data)) | Handle<IBeginDragHandler>(target, h => h.OnBeginDrag(data)))
+                {
+                    dragged = target;
+                }
+            }
+            if (dragged == null)
+            {
+                output.WriteLine("(nothing there takes that)");
+            }
+        }
+
+        /// <summary>
+        /// The drag ends over target N (if given): the dragged object gets the release and the end
+        /// of the drag without a new raycast (a dragged rune stops blocking raycasts once pressed),
+        /// and target N gets the drop. With no drag begun, target N gets the release.
+        /// </summary>
+        private void Drop(string[] _words)
+        {
+            Look();
+            GameObject over = Target(_words, 1);
+            GameObject released = dragged != null ? dragged : over;
+            dragged = null;
+            PointerEventData data = Pointer();
+            bool taken = released != null && released.activeInHierarchy && Handle<IPointerUpHandler>(released, h => h.OnPointerUp(data));
+            if (over != null && ExecuteEvents.CanReceive(over))
+            {
+                taken |= Handle<IDropHandler>(over, h => h.OnDrop(data));
+            }
+            if (released != null && released.activeInHierarchy)
+            {
+                taken |= Handle<IEndDragHandler>(released, h => h.OnEndDrag(data));
+            }
+            if (!taken)
+            {
+                output.WriteLine("(nothing there takes that)");
+            }
+        }
+
+        private static bool Handle<T>(GameObject _target, Action<T> _call) where T : IEventSystemHandler
+        {
+            T[] handlers = _target.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToArray();
+            foreach (T h in handlers)
+            {
+                try
+                {
+                    _call(h);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+            return handlers.Length > 0;
+        }
+
+        /// <summary>
+        /// Runs frames until what the player sees has stayed the same for a second and no long
+        /// wait is pending; texts that came and went meanwhile (popups, feedback) are kept.
+        /// </summary>
         public void Settle()
         {
             string last = null;
             float still = 0f;
             float start = Time.time;
+            var seen = new List<string>(Look().Split('\n'));
+            int before = seen.Count;
             PlayerLoop.Frame();
             while (Time.time - start < settleLimit)
             {
                 PlayerLoop.Run(0.25f);
                 string now = Look();
-                still = now == last ? still + 0.25f : 0f;
+                seen.AddRange(now.Split('\n').Where(l => l.Length > 0 && !l.StartsWith("(") && !l.StartsWith("[map]") && !seen.Contains(l)));
+                still = now == last && Time.time >= PlayerLoop.LongWaitsEnd ? still + 0.25f : 0f;
                 last = now;
                 if (still >= 1f)
                 {
                     break;
                 }
             }
+            flashes = seen.Skip(before).Except(last.Split('\n')).ToList();
         }
 
         #endregion
@@ -146,17 +222,43 @@ namespace Player
         /// <summary>The visible texts, the GUI labels and the numbered things a player can use.</summary>
         public string Look()
         {
-            var sb = new StringBuilder();
-            targets = new List<GameObject>();
+            var seen = new List<(string text, GameObject target)>();
             foreach (GameObject root in Roots())
             {
-                Visit(root.transform, sb);
+                Visit(root.transform, seen);
+            }
+            targets = seen.Where(e => e.target != null).Select(e => e.target).ToList();
+            var sb = new StringBuilder();
+            foreach ((string text, GameObject target) in seen)
+            {
+                sb.AppendLine(target == null ? text : "(" + (targets.IndexOf(target) + 1) + ") " + text);
             }
             foreach (string label in GUI.labels)
             {
                 sb.AppendLine("[gui] " + label.Replace("\n", " | "));
             }
+            MapState(sb);
             return sb.ToString();
+        }
+
+        /// <summary>The map while its panel shows: the caravan, and the places on screen with the pixels to click.</summary>
+        private static void MapState(StringBuilder _sb)
+        {
+            Swing.ELRIVIO.MapPanel panel = UnityEngine.Object.FindObjectOfType<Swing.ELRIVIO.MapPanel>();
+            if (panel == null || !panel.panel.gameObject.activeInHierarchy)
+            {
+                return;
+            }
+            Vector2 at = panel.map.trailer.mapPosition;
+            _sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "[map] caravan at {0:0.0} {1:0.0}{2}", at.x, at.y, panel.map.paused ? "" : ", click a place to drive there"));
+            foreach (Swing.ELRIVIO.LocationGraphic l in UnityEngine.Object.FindObjectsOfType<Swing.ELRIVIO.LocationGraphic>().Where(l => l.icon != null && l.icon.transform.localScale.x > 0.01f))
+            {
+                Vector3 px = Camera.main.ViewportToScreenPoint(panel.map.mapCamera.WorldToViewportPoint(l.transform.position));
+                if (px.x >= 0 && px.y >= 0 && px.x < Screen.width && px.y < Screen.height)
+                {
+                    _sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "[map] {0} #{1} at pixel {2:0} {3:0}", l.deck.name, l.id, px.x, px.y));
+                }
+            }
         }
 
         private static IEnumerable<GameObject> Roots()
@@ -164,45 +266,70 @@ namespace Player
             return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject);
         }
 
-        private static bool Visible(Transform _t)
+        /// <summary>The product of the canvas groups' alphas above, and whether they all let the pointer through.</summary>
+        private static float Alpha(Transform _t, out bool _blocks)
         {
+            float alpha = 1f;
+            _blocks = true;
             for (Transform t = _t; t != null; t = t.parent)
             {
                 CanvasGroup g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.alpha <= 0.01f)
+                if (g != null)
                 {
-                    return false;
+                    alpha *= g.alpha;
+                    _blocks &= g.blocksRaycasts;
                 }
             }
-            return true;
+            return alpha;
         }
 
-        private void Visit(Transform _t, StringBuilder _sb)
+        /// <summary>A full-screen image drawn over what came before it: opaque, it hides it; see-through, it still takes the clicks.</summary>
+        private static void Cover(Transform _t, List<(string text, GameObject target)> _seen)
         {
-            if (!_t.gameObject.activeInHierarchy || !Visible(_t))
+            Image image = _t.GetComponent<Image>();
+            if (image == null || !image.raycastTarget || !(_t is RectTransform rt) || rt.anchorMin != Vector2.zero || rt.anchorMax != Vector2.one)
             {
                 return;
             }
+            float alpha = Alpha(_t, out bool blocks);
+            if (alpha >= 0.99f && image.color.a >= 0.99f)
+            {
+                _seen.Clear();
+            }
+            else if (blocks)
+            {
+                for (int i = 0; i < _seen.Count; i++)
+                {
+                    _seen[i] = (_seen[i].text, null);
+                }
+            }
+        }
+
+        private void Visit(Transform _t, List<(string text, GameObject target)> _seen)
+        {
+            if (!_t.gameObject.activeInHierarchy || Alpha(_t, out bool blocks) <= 0.01f)
+            {
+                return;
+            }
+            Cover(_t, _seen);
             Button button = _t.GetComponent<Button>();
             bool pointer = _t.GetComponents<IEventSystemHandler>().Any(h => !(h is Button) && (!(h is Behaviour b) || b.enabled));
             if (button != null && button.Pressable)
             {
-                targets.Add(_t.gameObject);
-                _sb.AppendLine("(" + targets.Count + ") button: " + ButtonLabel(button));
+                _seen.Add(("button: " + ButtonLabel(button), _t.gameObject));
             }
-            else if (pointer && button == null)
+            else if (pointer && button == null && blocks)
             {
-                targets.Add(_t.gameObject);
-                _sb.AppendLine("(" + targets.Count + ") " + _t.name);
+                _seen.Add((_t.name, _t.gameObject));
             }
             Text text = _t.GetComponent<Text>();
             if (text != null && text.enabled && !string.IsNullOrWhiteSpace(text.text) && (button == null || !_t.IsChildOf(button.transform)) && !InsideButton(_t))
             {
-                _sb.AppendLine(text.text.Trim());
+                _seen.Add((text.text.Trim(), null));
             }
             foreach (Transform child in _t)
             {
-                Visit(child, _sb);
+                Visit(child, _seen);
             }
         }
 

@@ -13,6 +13,7 @@ namespace Tests
         public readonly Host host;
         public readonly StringWriter output = new StringWriter();
         public GameScene game;
+        public PrototypeScene prototype;
 
         private Session()
         {
@@ -30,6 +31,19 @@ namespace Tests
             return session;
         }
 
+        /// <summary>The prototype scene with its story, settled on its first line; the static finders start empty, as in a new player.</summary>
+        public static Session Prototype()
+        {
+            PlayerLoop.Reset();
+            Debug.echo = false;
+            ItemBuilder.finder.Clear();
+            Swing.ELRIVIO.Rune.finder.Clear();
+            var session = new Session();
+            session.prototype = PrototypeScene.Build(Program.Story("prototype.json"));
+            session.host.Settle();
+            return session;
+        }
+
         /// <summary>Runs each command line and returns what the last one printed.</summary>
         public string Do(params string[] _commands)
         {
@@ -39,6 +53,20 @@ namespace Tests
                 host.Run(command);
             }
             return output.ToString();
+        }
+
+        /// <summary>Clicks until the screen shows that text, and returns the screen.</summary>
+        public string ClickUntil(string _text, int _most = 12)
+        {
+            for (int i = 0; i < _most; i++)
+            {
+                string screen = Do("click");
+                if (screen.Contains(_text))
+                {
+                    return screen;
+                }
+            }
+            throw new Xunit.Sdk.XunitException("no \"" + _text + "\" after " + _most + " clicks:\n" + host.Look());
         }
 
         /// <summary>Presses the button whose label holds that text.</summary>

@@ -88,17 +88,26 @@ The caravan rests by the road.
 === tags_tour ===
 #wipe #background:bgd_forest
 The road winds into a forest.
+...
+The wind drops.
+... #wait:2
 <bob>Look at that! #focus:other,slow #emote:laugh #emote:smile
 <bob>Ha. #emote:embarassed #emote:idle #emote:spin=spiral #emote:wave
-#music:night_theme,noloop,0.5 #wait:1.5
+#music:night_theme,noloop,0.5
 The trees close in behind us. #focus:outside,fast #emote:outside
 <ada>Let's go back inside. #focus:ada #emote:inside #emote:hide
+...
 #transition:quick
 A short rest.
+...
 #transition:travel #background:bgd_village_square
 We roll into a village square.
+...
 #transition:night #music:off
-Night falls on the square. #wipechar
+Night falls on the square.
+...
+#wipe #wipechar
+The square is empty again.
 -> camp
 
 === the_end ===

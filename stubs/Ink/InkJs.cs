@@ -119,6 +119,7 @@ namespace Ink.Runtime
         #region Engine and cached functions
 
         public readonly Engine engine;
+        /// <summary>inkjs.Story and the bridge helpers (see BridgeScript).</summary>
         public readonly JsValue storyClass, getFn, setFn, bindFn, divertFn, textFn;
         readonly JsValue _intClass, _floatClass, _stringClass, _boolClass;
         readonly ObjectInstance _intProto, _floatProto, _stringProto, _boolProto, _divertProto, _listProto;
@@ -128,6 +129,8 @@ namespace Ink.Runtime
 
         public InkJs()
         {
+            // Default options: no timeout, no recursion limit (inkjs keeps ink's call stack as
+            // data, so JS recursion stays shallow).
             engine = new Engine();
             engine.Execute(s_inkScript.Value);
             engine.Execute(s_bridgeScript.Value);
@@ -145,7 +148,7 @@ namespace Ink.Runtime
             _intProto = Proto(_intClass);
             _floatProto = Proto(_floatClass);
             _stringProto = Proto(_stringClass);
-            _boolProto = Proto(bridge.Get("BoolValue"));
+            _boolProto = Proto(_boolClass);
             _divertProto = Proto(bridge.Get("DivertTargetValue"));
             _listProto = Proto(bridge.Get("ListValue"));
         }

@@ -46,29 +46,15 @@ namespace Ink.Runtime
         {
             internal Component(string _text)
             {
-                if (int.TryParse(_text, out int i) && i >= 0)
-                    index = i;
-                else
-                {
-                    index = -1;
-                    name = _text;
-                }
+                index = int.TryParse(_text, out int i) && i >= 0 ? i : -1;
+                name = index < 0 ? _text : null;
             }
 
+            /// <summary>The index into a container, or -1 for a named component.</summary>
             public int index { get; }
 
             /// <summary>The name, or null when the component is an index.</summary>
             public string name { get; }
-
-            public bool isIndex
-            {
-                get { return index >= 0; }
-            }
-
-            public override string ToString()
-            {
-                return isIndex ? index.ToString() : name;
-            }
         }
 
         #endregion

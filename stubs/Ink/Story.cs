@@ -66,12 +66,13 @@ namespace Ink.Runtime
             return _js.Call(_continueFn, _story).AsString();
         }
 
+        /// <summary>True while there is more content before the next choices or the end.</summary>
         public bool canContinue
         {
             get { return Get(s_canContinue).AsBoolean(); }
         }
 
-        /// <summary>The visible choices; the same Choice objects come back until the story moves on.</summary>
+        /// <summary>The visible choices (a new list, as in C# ink); the same Choice objects come back until the story moves on.</summary>
         public List<Choice> currentChoices
         {
             get
@@ -86,7 +87,7 @@ namespace Ink.Runtime
                         _choices.Add(new Choice(c.Get(s_text).AsString(), (int)c.Get(s_index).AsNumber()));
                     }
                 }
-                return _choices;
+                return new List<Choice>(_choices);
             }
         }
 
@@ -111,6 +112,7 @@ namespace Ink.Runtime
             }
         }
 
+        /// <summary>Takes the choice with this index; Continue then runs its content.</summary>
         public void ChooseChoiceIndex(int _choiceIdx)
         {
             _choices = null;
@@ -118,6 +120,7 @@ namespace Ink.Runtime
             _js.Call(_chooseFn, _story, JsNumber.Create(_choiceIdx));
         }
 
+        /// <summary>The story's global variables by name.</summary>
         public VariablesState variablesState { get; }
 
         JsValue Get(JsString _property)
@@ -169,66 +172,55 @@ namespace Ink.Runtime
 
         public void BindExternalFunction(string _funcName, Func<object> _func)
         {
-            BindExternalFunctionGeneral(_funcName, _args => { Expect(_args, 0); return _func(); });
+            BindExternalFunctionGeneral(_funcName, _args => { Args(_args, 0); return _func(); });
         }
 
         public void BindExternalFunction(string _funcName, Action _act)
         {
-            BindExternalFunctionGeneral(_funcName, _args => { Expect(_args, 0); _act(); return null; });
+            BindExternalFunctionGeneral(_funcName, _args => { Args(_args, 0); _act(); return null; });
         }
 
         public void BindExternalFunction<T1>(string _funcName, Func<T1, object> _func)
         {
-            BindExternalFunctionGeneral(_funcName, _args => { Expect(_args, 1); return _func((T1)TryCoerce<T1>(_args[0])); });
+            BindExternalFunctionGeneral(_funcName, _args => _func(Arg<T1>(Args(_args, 1), 0)));
         }
 
         public void BindExternalFunction<T1>(string _funcName, Action<T1> _act)
         {
-            BindExternalFunctionGeneral(_funcName, _args => { Expect(_args, 1); _act((T1)TryCoerce<T1>(_args[0])); return null; });
+            BindExternalFunctionGeneral(_funcName, _args => { _act(Arg<T1>(Args(_args, 1), 0)); return null; });
         }
 
         public void BindExternalFunction<T1, T2>(string _funcName, Func<T1, T2, object> _func)
         {
-            BindExternalFunctionGeneral(_funcName, _args =>
-            {
-                Expect(_args, 2);
-                return _func((T1)TryCoerce<T1>(_args[0]), (T2)TryCoerce<T2>(_args[1]));
-            });
+            BindExternalFunctionGeneral(_funcName, _args => _func(Arg<T1>(Args(_args, 2), 0), Arg<T2>(_args, 1)));
         }
 
         public void BindExternalFunction<T1, T2>(string _funcName, Action<T1, T2> _act)
         {
-            BindExternalFunctionGeneral(_funcName, _args =>
-            {
-                Expect(_args, 2);
-                _act((T1)TryCoerce<T1>(_args[0]), (T2)TryCoerce<T2>(_args[1]));
-                return null;
-            });
+            BindExternalFunctionGeneral(_funcName, _args => { _act(Arg<T1>(Args(_args, 2), 0), Arg<T2>(_args, 1)); return null; });
         }
 
         public void BindExternalFunction<T1, T2, T3>(string _funcName, Func<T1, T2, T3, object> _func)
         {
-            BindExternalFunctionGeneral(_funcName, _args =>
-            {
-                Expect(_args, 3);
-                return _func((T1)TryCoerce<T1>(_args[0]), (T2)TryCoerce<T2>(_args[1]), (T3)TryCoerce<T3>(_args[2]));
-            });
+            BindExternalFunctionGeneral(_funcName, _args => _func(Arg<T1>(Args(_args, 3), 0), Arg<T2>(_args, 1), Arg<T3>(_args, 2)));
         }
 
         public void BindExternalFunction<T1, T2, T3>(string _funcName, Action<T1, T2, T3> _act)
         {
-            BindExternalFunctionGeneral(_funcName, _args =>
-            {
-                Expect(_args, 3);
-                _act((T1)TryCoerce<T1>(_args[0]), (T2)TryCoerce<T2>(_args[1]), (T3)TryCoerce<T3>(_args[2]));
-                return null;
-            });
+            BindExternalFunctionGeneral(_funcName, _args => { _act(Arg<T1>(Args(_args, 3), 0), Arg<T2>(_args, 1), Arg<T3>(_args, 2)); return null; });
         }
 
-        static void Expect(object[] _args, int _count)
+        /// <summary>Checks the argument count ink passed, as C# ink's typed bindings do.</summary>
+        static object[] Args(object[] _args, int _count)
         {
             if (_args.Length != _count)
                 throw new StoryException("External function expected " + _count + " argument(s), got " + _args.Length);
+            return _args;
+        }
+
+        static T Arg<T>(object[] _args, int _index)
+        {
+            return (T)TryCoerce<T>(_args[_index]);
         }
 
         /// <summary>Argument coercion of C# ink's typed bindings: float to int rounds, int to float, int/bool swap, anything to string.</summary>

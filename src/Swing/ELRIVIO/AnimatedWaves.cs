@@ -16,6 +16,10 @@ namespace Swing.ELRIVIO {
         void Start()
         {
             waves = GetComponentsInChildren<SpriteRenderer>();
+            foreach (SpriteRenderer wave in waves)
+            {
+                StartCoroutine(WaveAnim(wave.gameObject, Random.value, Random.Range(speedMin, speedMax)));
+            }
         }
         /// <summary>
         /// The first wait of phase*frequency staggers the waves. For example, a phase of 0.5 with a

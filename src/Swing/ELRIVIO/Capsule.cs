@@ -180,7 +180,7 @@ namespace Swing.ELRIVIO
         IEnumerator LaunchAndWaitRune()
         {
             bool triggered = false;
-            bool? isGood = false;
+            bool? isGood = null;
             ShutRuneLight();
             FallingRune fallingRune = InstantiateRune().GetComponent<FallingRune>();
 

@@ -167,7 +167,7 @@ namespace Swing.ELRIVIO
                 default: 
                     // Any other emote type uses its lower-cased name as the animation prefix,
                     // played as "<name>_start" followed by "<name>_idle".
-                    GenericAnimationEmote(emote.ToString().ToLower(), true, out _duration);
+                    GenericAnimationEmote(emote.type.ToString().ToLower(), true, out _duration);
                     break;
             }
 

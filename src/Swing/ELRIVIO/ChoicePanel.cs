@@ -67,17 +67,18 @@ public class ChoicePanel : MonoBehaviour
 
     /// <summary>
     /// Clears pending and shown choices for a new view. Children marked static survive
-    /// RemoveChildren. currentChoicesCanvasGroups is not cleared here.
+    /// RemoveChildren.
     /// </summary>
     public void OnRefreshView()
     {
         currentChoices.Clear();
+        currentChoicesCanvasGroups.Clear();
 
         // Clearing the queue as well as stopping the coroutine keeps unbuilt choices from
         // appearing later.
+        choiceCreations.Clear();
         if (staggeredChoices != null)
         {
-            choiceCreations.Clear();
             StopCoroutine(staggeredChoices);
         }
 

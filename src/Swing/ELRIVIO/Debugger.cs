@@ -176,6 +176,51 @@ namespace Swing.ELRIVIO
             }
         }
 
+        /// <summary>
+        /// Draws the current feedback message, then the logs whose debug flags are on.
+        /// </summary>
+        void OnGUI()
+        {
+            if (currentFeedback != null)
+            {
+                GUI.color = currentFeedback.Value.color;
+                GUI.Label(new Rect(Screen.width / 2 - 150, 20, 300, 40), currentFeedback.Value.message, feedbackGUIStyle);
+                GUI.color = Color.white;
+            }
+            if (!initialized)
+            {
+                return;
+            }
+            if (debugEncounters)
+            {
+                GUILayout.Label("ENCOUNTERS\n" + GetDeckLog(storyteller.Encounters), debugGUIStyle);
+                DebugGUISpacing();
+            }
+            if (debugInterludes)
+            {
+                GUILayout.Label("INTERLUDES\n" + GetDeckLog(storyteller.Interludes), debugGUIStyle);
+                DebugGUISpacing();
+            }
+            if (debugInventory)
+            {
+                GUILayout.Label("INVENTORY\n" + GetEnumerableDatabaseLog(inventory), debugGUIStyle);
+                DebugGUISpacing();
+            }
+            if (debugCompanions)
+            {
+                GUILayout.Label("COMPANIONS\n" + GetEnumerableDatabaseLog(companions), debugGUIStyle);
+                DebugGUISpacing();
+            }
+            if (debugConsistency)
+            {
+                GUILayout.Label("CONSISTENCY " + storyteller.Consistency, debugGUIStyle);
+            }
+            if (debugTimeRunes)
+            {
+                GUILayout.Label("TIME " + storyteller.TimeOfDay + "\nRUNES left " + storyteller.RunesLeft + " good " + storyteller.RunesGood + " bad " + storyteller.RunesBad, debugGUIStyle);
+            }
+        }
+
         void DebugGUISpacing()
         {
             GUILayout.Space(20f);

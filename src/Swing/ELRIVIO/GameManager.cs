@@ -159,7 +159,7 @@ namespace Swing.ELRIVIO {
             // after EndStory both are false.
             locked = true;
             paused = true;
-            holdText = false;
+            holdChar = false;
             focusCoroutine = null;
             emoteCoroutine = null;
             showTextCoroutine = null;
@@ -167,6 +167,7 @@ namespace Swing.ELRIVIO {
             paused = false;
             holdText = false;
             holdedText = "";
+            holdedChar = null;
             locked = false;
             available = true;
             showChoicesDelayed = null;
@@ -502,10 +503,16 @@ namespace Swing.ELRIVIO {
             // are used through the dealboard callbacks.
             if (choices.Count > 0 && !isDealing) {
                 Ink.Runtime.Choice previousChoice = null;
+                // The characters of the choices taken before are forgotten; those of these
+                // choices are kept for the nochoice requests of the lines that follow.
+                characterAliases.EmptyChoiceCharacters();
 
                 for (int i = 0; i < choices.Count; i++) {
                     debugger.AddInkLine(choices[i].text + "\n");
 
+                    if (InkParser.ParseAndExtractCharacter(choices[i].text, characterAliases, companions, out Character choiceCharacter)) {
+                        characterAliases.RegisterCharacterChoice(choiceCharacter);
+                    }
                     choices[i].text = InkParser.RemoveCharacterTag(choices[i].text);
                     if (InkParser.ParseInlineChoice(choices[i], out string visibleText)) {
                         InlineChoice(choices[i], visibleText);
@@ -769,7 +776,7 @@ namespace Swing.ELRIVIO {
             }
 
             // The wait lasts as long as the longest emote, so emotes run in parallel and a
-            // follow-up starts only after all of them end.
+            // follow-up starts only after all of them end, plus the time of a wait tag.
             float longestDuration = 0;
 
             foreach (var emote in _emotes) {
@@ -781,7 +788,7 @@ namespace Swing.ELRIVIO {
                 }
             }
 
-            yield return new WaitForSeconds(longestDuration);
+            yield return new WaitForSeconds(longestDuration + currentWaitingTime);
         }
 
         void ApplyCharacterCommand(Character _character, Emote _emote, out float _duration) {
@@ -925,6 +932,7 @@ namespace Swing.ELRIVIO {
             );
 
             // The panels stay disabled until a deal callback turns them back on.
+            isDealing = true;
             choicePanel.Disable();
             narrativePanel.Disable();
         }
@@ -1079,27 +1087,28 @@ namespace Swing.ELRIVIO {
 
         Action encounterCallback(Ink.Runtime.Choice c) {
             return () => {
-                OnEncounter(c);
                 // Once one map outcome fires, the day end callback is cleared so it cannot also
-                // advance the story.
+                // advance the story; both are done first, as a branch may come straight back to
+                // the map.
                 storyteller.onDayEnd = null;
                 mapPanel.Deactivate();
+                OnEncounter(c);
             };
         }
 
         Action<LocationGraphic> reachLocationCallback(Ink.Runtime.Choice c) {
             return (LocationGraphic l) => {
-                OnReachLocation(c, l);
                 storyteller.onDayEnd = null;
                 mapPanel.Deactivate();
+                OnReachLocation(c, l);
             };
         }
 
         Action dayEndCallback(Ink.Runtime.Choice c) {
             return () => {
-                OnDayEnd(c);
                 storyteller.onDayEnd = null;
                 mapPanel.Deactivate();
+                OnDayEnd(c);
             };
         }
 
@@ -1143,6 +1152,7 @@ namespace Swing.ELRIVIO {
 
         Action onDealFail(Dealboard _dealboard, Action _onFail) {
             return () => {
+                isDealing = false;
                 _onFail.Invoke();
                 narrativePanel.CleanDealboard(_dealboard);
             };

@@ -180,17 +180,17 @@ namespace Swing.ELRIVIO
             RegisterCustomFunction("$SubtractQueries", CreateCustomFunction<int, int, object>(ink_SubtractQueries), "queryA", "queryB");
             RegisterCustomFunction("$DrawEvent", CreateCustomFunction<int, object>(ink_DrawEvent), "deckId");
             RegisterCustomFunction("$DiscardEvent", CreateCustomFunction<int>(ink_DiscardEvent), "id");
-            RegisterCustomFunction("$NewToken", CreateCustomFunctionGeneral(ink_NewToken), "event", "weight", "minCooldown", "maxCooldown", "minObso", "maxObso", "deckId", "duration");
-            RegisterCustomFunction("$NewTicket", CreateCustomFunctionGeneral(ink_NewTicket), "event", "prio", "minCooldown", "maxCooldown", "minObso", "maxObso", "deckId", "duration");
-            RegisterCustomFunction("$NewWeightedDeck", CreateCustomFunctionGeneral(ink_NewWeightedDeck), "name", "parentDeckId", "weight", "oneTime");
-            RegisterCustomFunction("$NewShuffledDeck", CreateCustomFunctionGeneral(ink_NewShuffledDeck), "name", "parentDeckId", "weight", "oneTime");
+            RegisterCustomFunction("$NewToken", CreateCustomFunctionGeneral(ink_NewToken, typeof(Path), typeof(float), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(float)), "event", "weight", "minCooldown", "maxCooldown", "minObso", "maxObso", "deckId", "duration");
+            RegisterCustomFunction("$NewTicket", CreateCustomFunctionGeneral(ink_NewTicket, typeof(Path), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(float)), "event", "prio", "minCooldown", "maxCooldown", "minObso", "maxObso", "deckId", "duration");
+            RegisterCustomFunction("$NewWeightedDeck", CreateCustomFunctionGeneral(ink_NewWeightedDeck, typeof(string), typeof(int)), "name", "parentDeckId", "weight", "oneTime");
+            RegisterCustomFunction("$NewShuffledDeck", CreateCustomFunctionGeneral(ink_NewShuffledDeck, typeof(string), typeof(int), typeof(int), typeof(bool)), "name", "parentDeckId", "weight", "oneTime");
             RegisterCustomFunction("$GetLocationDirection", CreateCustomFunction<int, object>(ink_GetLocationDirection), "id");
             RegisterCustomFunction("$CreateLocation", CreateCustomFunction<string, int, int, object>(ink_CreateLocation), "templateIndex", "x", "y");
             RegisterCustomFunction("$CreateLocationAtDistance", CreateCustomFunctionGeneral(ink_CreateLocationAtDistance), "templateIndex", "x", "y", "distance");
             RegisterCustomFunction("$SetTrailerPosition", CreateCustomFunction<int, int>(ink_SetTrailerPosition), "x", "y");
             RegisterCustomFunction("$GetTerrainType", CreateCustomFunction<int, int, object>(ink_GetTerrainType), "x", "y");
             RegisterCustomFunction("$GetLocationTemplateDeck", CreateCustomFunction<int, object>(ink_GetLocationTemplateDeck), "id");
-            RegisterCustomFunction("$Random", CreateCustomFunctionGeneral(ink_RandomHash), "x");
+            RegisterCustomFunction("$Random", CreateCustomFunctionGeneral(ink_RandomHash, typeof(int)), "x");
             RegisterCustomFunction("$Floor", CreateCustomFunction<float, object>(ink_Floor), "f");
 
             // The parallel name and argument-name arrays share an index, so position i in each
@@ -261,9 +261,38 @@ namespace Swing.ELRIVIO
             return new CustomFunction((args) => { return new object[] { baseFunc((T1)Toolkit.TryCoerce<T1>(args[0]), (T2)Toolkit.TryCoerce<T2>(args[1]), (T3)Toolkit.TryCoerce<T3>(args[2])) }; });
         }
 
-        private static CustomFunction CreateCustomFunctionGeneral(Func<object[], object> baseFunc)
+        /// <summary>
+        /// The string arguments are coerced to the types given, the last type serving for any
+        /// further argument; with no types they are handed over as they are.
+        /// </summary>
+        private static CustomFunction CreateCustomFunctionGeneral(Func<object[], object> baseFunc, params Type[] argTypes)
         {
-            return new CustomFunction((args) => { return new object[] { baseFunc(args) }; });
+            return new CustomFunction((args) => { return new object[] { baseFunc(CoerceArguments(args, argTypes)) }; });
+        }
+
+        /// <summary>
+        /// The "$" form's string arguments, as the types that its function casts them to.
+        /// </summary>
+        private static object[] CoerceArguments(string[] _args, Type[] _types)
+        {
+            if (_args == null || _types.Length == 0)
+                return _args;
+            object[] values = new object[_args.Length];
+            for (int i = 0; i < _args.Length; i++)
+            {
+                Type type = _types[Math.Min(i, _types.Length - 1)];
+                if (type == typeof(Path))
+                    values[i] = new Path(_args[i].Trim());
+                else if (type == typeof(int))
+                    values[i] = Toolkit.TryCoerce<int>(_args[i]);
+                else if (type == typeof(float))
+                    values[i] = Toolkit.TryCoerce<float>(_args[i]);
+                else if (type == typeof(bool))
+                    values[i] = Toolkit.TryCoerce<bool>(_args[i]);
+                else
+                    values[i] = _args[i];
+            }
+            return values;
         }
 
         private static void SetVariableObserver<T>(string var, InkCallback<T> method)
@@ -767,7 +796,10 @@ namespace Swing.ELRIVIO
         private static void ink_SetTrailerPosition(int _x, int _y)
         {
             map.trailer.mapPosition = new Vector2(_x, _y);
-            // The map is refreshed at once so the view matches the new trailer position.
+            // The old target is dropped and the trailer arrives where it stands, so the map
+            // refreshed at once matches the new trailer position.
+            map.trailer.ResetTarget();
+            map.trailer.stopped = false;
             map.UpdateMap();
         }
 

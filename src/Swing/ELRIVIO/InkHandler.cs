@@ -139,7 +139,6 @@ namespace Swing.ELRIVIO
         void Awake() {
             if(isActiveAndEnabled) {
                 InitInterface();
-                InitRunes();
                 StartStory();
             }
         }

@@ -767,7 +767,7 @@ namespace Swing.ELRIVIO
         public Vector2 GetLocationDirection(LocationGraphic _location)
         {
             Vector2 mapDirection = (_location.mapPosition - trailer.mapPosition);
-            return MapToWorldCoordinates(mapDirection);
+            return GetMapUp() * mapDirection.y + GetMapRight() * mapDirection.x;
         }
 
 
@@ -837,6 +837,8 @@ namespace Swing.ELRIVIO
                 }
 
                 allLocations.Add(locationGraphic);
+                if (revealLocations)
+                    locationGraphic.Reveal();
                 return true;
             }
 

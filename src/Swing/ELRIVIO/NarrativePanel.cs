@@ -814,6 +814,9 @@ namespace Swing.ELRIVIO
         /// <param name="suffix">text inserted after the link</param>
         public TextButton CreateLink(string text, TextButton prefab, string prefix = "", string suffix = "")
         {
+            // The views queued in this pass are built first, so the link goes into this pass's
+            // last paragraph.
+            ExecuteContentCreationQueue();
             TextButton tb = Instantiate(prefab);
             tb.name = text;
 

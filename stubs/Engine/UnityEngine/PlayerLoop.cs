@@ -35,6 +35,7 @@ namespace UnityEngine
         internal bool done;
         internal int resumeFrame;
         internal float resumeTime;
+        internal float waitStart;
         internal Coroutine waitingFor;
 
         internal Coroutine(MonoBehaviour _owner, IEnumerator _routine, long _order)
@@ -72,6 +73,7 @@ namespace UnityEngine
             waitingFor = null;
             resumeTime = 0f;
             resumeFrame = Time.frameCount + 1;
+            waitStart = Time.time;
             if (current is WaitForSeconds wait)
             {
                 resumeTime = Time.time + wait.seconds;
@@ -110,6 +112,12 @@ namespace UnityEngine
         private static readonly List<Object> destroyQueue = new List<Object>();
         private static readonly List<(float time, Action action)> delayed = new List<(float, Action)>();
         private static long nextOrder;
+
+        /// <summary>When the last coroutine that waits longer than a second resumes; the host waits for it.</summary>
+        public static float LongWaitsEnd
+        {
+            get { return coroutines.Where(c => !c.done && c.waitingFor == null && c.resumeTime - c.waitStart > 1f).Select(c => c.resumeTime).DefaultIfEmpty(0f).Max(); }
+        }
 
         internal static Coroutine Start(MonoBehaviour _owner, IEnumerator _routine)
         {

@@ -429,11 +429,6 @@ namespace UnityEngine
         {
             GUI.labels.Add(_text);
         }
-
-        public static void Label(string _text)
-        {
-            GUI.labels.Add(_text);
-        }
     }
 
     #endregion
