@@ -42,7 +42,6 @@ namespace UnityEngine
         }
 
         public static float Distance(Vector2 _a, Vector2 _b) { return (_a - _b).magnitude; }
-        public static float Dot(Vector2 _a, Vector2 _b) { return _a.x * _b.x + _a.y * _b.y; }
         public static Vector2 Lerp(Vector2 _a, Vector2 _b, float _t) { return LerpUnclamped(_a, _b, Mathf.Clamp01(_t)); }
         public static Vector2 LerpUnclamped(Vector2 _a, Vector2 _b, float _t) { return _a + (_b - _a) * _t; }
         public static Vector2 Scale(Vector2 _a, Vector2 _b) { return new Vector2(_a.x * _b.x, _a.y * _b.y); }
@@ -104,7 +103,6 @@ namespace UnityEngine
         }
 
         public static float Distance(Vector3 _a, Vector3 _b) { return (_a - _b).magnitude; }
-        public static float Dot(Vector3 _a, Vector3 _b) { return _a.x * _b.x + _a.y * _b.y + _a.z * _b.z; }
         public static Vector3 Cross(Vector3 _a, Vector3 _b) { return new Vector3(_a.y * _b.z - _a.z * _b.y, _a.z * _b.x - _a.x * _b.z, _a.x * _b.y - _a.y * _b.x); }
         public static Vector3 Lerp(Vector3 _a, Vector3 _b, float _t) { return LerpUnclamped(_a, _b, Mathf.Clamp01(_t)); }
         public static Vector3 LerpUnclamped(Vector3 _a, Vector3 _b, float _t) { return _a + (_b - _a) * _t; }
@@ -122,22 +120,6 @@ namespace UnityEngine
         public override bool Equals(object _o) { return _o is Vector3 v && x == v.x && y == v.y && z == v.z; }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
         public override string ToString() { return "(" + x.ToString("F2") + ", " + y.ToString("F2") + ", " + z.ToString("F2") + ")"; }
-    }
-
-    public struct Vector4
-    {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
-
-        public Vector4(float _x, float _y, float _z, float _w)
-        {
-            x = _x;
-            y = _y;
-            z = _z;
-            w = _w;
-        }
     }
 
     /// <summary>A rotation; the game only turns about the z axis, but any Euler angles compose.</summary>
@@ -170,11 +152,6 @@ namespace UnityEngine
         public static Quaternion Euler(Vector3 _e)
         {
             return Euler(_e.x, _e.y, _e.z);
-        }
-
-        public static Quaternion AngleAxis(float _degrees, Vector3 _axis)
-        {
-            return AxisAngle(_axis.normalized, _degrees);
         }
 
         private static Quaternion AxisAngle(Vector3 _axis, float _degrees)
@@ -260,11 +237,6 @@ namespace UnityEngine
             return MultiplyVector(_p) + new Vector3(this[0, 3], this[1, 3], this[2, 3]);
         }
 
-        public Vector3 MultiplyPoint3x4(Vector3 _p)
-        {
-            return MultiplyPoint(_p);
-        }
-
         public Vector3 MultiplyVector(Vector3 _v)
         {
             return new Vector3(
@@ -297,7 +269,6 @@ namespace UnityEngine
         public static Color blue { get { return new Color(0, 0, 1, 1); } }
         public static Color cyan { get { return new Color(0, 1, 1, 1); } }
         public static Color yellow { get { return new Color(1, 0.92f, 0.016f, 1); } }
-        public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1); } }
 
         public static Color Lerp(Color _a, Color _b, float _t)
         {
@@ -310,7 +281,6 @@ namespace UnityEngine
         public static Color operator +(Color _a, Color _b) { return new Color(_a.r + _b.r, _a.g + _b.g, _a.b + _b.b, _a.a + _b.a); }
         public static bool operator ==(Color _a, Color _b) { return _a.r == _b.r && _a.g == _b.g && _a.b == _b.b && _a.a == _b.a; }
         public static bool operator !=(Color _a, Color _b) { return !(_a == _b); }
-        public static implicit operator Vector4(Color _c) { return new Vector4(_c.r, _c.g, _c.b, _c.a); }
 
         public override bool Equals(object _o) { return _o is Color c && this == c; }
         public override int GetHashCode() { return r.GetHashCode() ^ g.GetHashCode() << 2 ^ b.GetHashCode() >> 2 ^ a.GetHashCode() >> 1; }
@@ -338,9 +308,6 @@ namespace UnityEngine
 
         public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
         public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
-        public Vector2 center { get { return new Vector2(x + width / 2, y + height / 2); } }
-        public Vector2 min { get { return new Vector2(xMin, yMin); } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } }
         public float xMin { get { return Math.Min(x, x + width); } }
         public float xMax { get { return Math.Max(x, x + width); } }
         public float yMin { get { return Math.Min(y, y + height); } }
@@ -369,19 +336,14 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float Epsilon = float.Epsilon;
 
         public static float Abs(float _f) { return Math.Abs(_f); }
         public static int Abs(int _i) { return Math.Abs(_i); }
         public static float Sin(float _f) { return (float)Math.Sin(_f); }
         public static float Cos(float _f) { return (float)Math.Cos(_f); }
         public static float Atan2(float _y, float _x) { return (float)Math.Atan2(_y, _x); }
-        public static float Sqrt(float _f) { return (float)Math.Sqrt(_f); }
         public static float Pow(float _f, float _p) { return (float)Math.Pow(_f, _p); }
-        public static float Sign(float _f) { return _f >= 0f ? 1f : -1f; }
         public static float Floor(float _f) { return (float)Math.Floor(_f); }
-        public static float Ceil(float _f) { return (float)Math.Ceiling(_f); }
         public static float Round(float _f) { return (float)Math.Round(_f, MidpointRounding.ToEven); }
         public static int FloorToInt(float _f) { return (int)Math.Floor(_f); }
         public static int CeilToInt(float _f) { return (int)Math.Ceiling(_f); }
@@ -396,10 +358,7 @@ namespace UnityEngine
         public static float Clamp01(float _v) { return Clamp(_v, 0f, 1f); }
         public static float Lerp(float _a, float _b, float _t) { return _a + (_b - _a) * Clamp01(_t); }
         public static float LerpUnclamped(float _a, float _b, float _t) { return _a + (_b - _a) * _t; }
-        public static float InverseLerp(float _a, float _b, float _v) { return _a != _b ? Clamp01((_v - _a) / (_b - _a)) : 0f; }
         public static float Repeat(float _t, float _length) { return Clamp(_t - Floor(_t / _length) * _length, 0f, _length); }
-        public static float PingPong(float _t, float _length) { _t = Repeat(_t, _length * 2f); return _length - Abs(_t - _length); }
-        public static bool Approximately(float _a, float _b) { return Abs(_b - _a) < Max(1e-6f * Max(Abs(_a), Abs(_b)), 1.1e-44f); }
     }
 
     /// <summary>The engine's random numbers: Range with ints excludes the maximum.</summary>
@@ -425,15 +384,6 @@ namespace UnityEngine
         public static float Range(float _min, float _max)
         {
             return _min + (float)generator.NextDouble() * (_max - _min);
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double a = generator.NextDouble() * Math.PI * 2, r = Math.Sqrt(generator.NextDouble());
-                return new Vector2((float)(Math.Cos(a) * r), (float)(Math.Sin(a) * r));
-            }
         }
     }
 

@@ -8,8 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
-
     /// <summary>Base of every engine object: a name, and a null test that turns false once destroyed.</summary>
     public class Object
     {
@@ -19,17 +17,10 @@ namespace UnityEngine
         private static int nextId = 1;
         private int instanceId = nextId++;
 
-        public HideFlags hideFlags;
-
         public virtual string name
         {
             get { return objectName; }
             set { objectName = value; }
-        }
-
-        public int GetInstanceID()
-        {
-            return instanceId;
         }
 
         public override string ToString()
@@ -95,22 +86,9 @@ namespace UnityEngine
             PlayerLoop.QueueDestroy(_o);
         }
 
-        public static void DestroyImmediate(Object _o)
-        {
-            if (ReferenceEquals(_o, null) || _o.destroyed)
-            {
-                return;
-            }
-            _o.DestroyNow();
-        }
-
         internal virtual void DestroyNow()
         {
             destroyed = true;
-        }
-
-        public static void DontDestroyOnLoad(Object _o)
-        {
         }
 
         #endregion
@@ -278,7 +256,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || f.IsLiteral)
+                    if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false))
                     {
                         continue;
                     }
@@ -453,11 +431,6 @@ namespace UnityEngine
         public bool activeInHierarchy
         {
             get { return !destroyed && activeSelfField && (transformField.parent == null || transformField.parent.gameObject.activeInHierarchy); }
-        }
-
-        public bool CompareTag(string _tag)
-        {
-            return tag == _tag;
         }
 
         /// <summary>Turns the object on or off, running Awake/OnEnable or OnDisable below it.</summary>
@@ -663,11 +636,6 @@ namespace UnityEngine
             set { gameObjectField.tag = value; }
         }
 
-        public bool CompareTag(string _tag)
-        {
-            return gameObjectField.tag == _tag;
-        }
-
         public T GetComponent<T>()
         {
             return gameObjectField.GetComponent<T>();
@@ -787,8 +755,6 @@ namespace UnityEngine
     {
         internal bool started;
 
-        public bool useGUILayout = true;
-
         internal override void Awoken()
         {
             PlayerLoop.behaviours.Add(this);
@@ -866,16 +832,6 @@ namespace UnityEngine
         }
 
         #endregion
-
-        public void Invoke(string _method, float _delay)
-        {
-            PlayerLoop.Delay(_delay, () => { if (this) Messages.Send(this, _method); });
-        }
-
-        public static void print(object _message)
-        {
-            Debug.Log(_message);
-        }
     }
 
     /// <summary>An asset made of data, created with CreateInstance.</summary>

@@ -22,10 +22,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
     /// <summary>A running routine of a behaviour, resumed by the frame loop.</summary>
     public sealed class Coroutine : YieldInstruction
     {
@@ -234,14 +230,7 @@ namespace UnityEngine
     {
         public static float time;
         public static float deltaTime = 1f / 30f;
-        public static float unscaledDeltaTime = 1f / 30f;
-        public static float timeScale = 1f;
         public static int frameCount;
-
-        public static float unscaledTime
-        {
-            get { return time; }
-        }
     }
 
     public enum KeyCode
@@ -257,20 +246,13 @@ namespace UnityEngine
     public static class Input
     {
         private static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
         private static readonly bool[] buttonsDown = new bool[3];
-        private static readonly bool[] buttonsHeld = new bool[3];
 
         public static Vector3 mousePosition;
 
         public static bool GetKeyDown(KeyCode _key)
         {
             return keysDown.Contains(_key);
-        }
-
-        public static bool GetKey(KeyCode _key)
-        {
-            return keysHeld.Contains(_key) || keysDown.Contains(_key);
         }
 
         public static bool GetMouseButtonDown(int _button)
@@ -280,12 +262,7 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int _button)
         {
-            return buttonsHeld[_button] || buttonsDown[_button];
-        }
-
-        public static bool anyKeyDown
-        {
-            get { return keysDown.Count > 0 || buttonsDown.Any(b => b); }
+            return buttonsDown[_button];
         }
 
         /// <summary>The host presses a key for the next frame.</summary>
@@ -298,25 +275,6 @@ namespace UnityEngine
         public static void PressMouse(int _button)
         {
             buttonsDown[_button] = true;
-        }
-
-        /// <summary>The host holds a key or releases it.</summary>
-        public static void HoldKey(KeyCode _key, bool _held)
-        {
-            if (_held)
-            {
-                keysHeld.Add(_key);
-            }
-            else
-            {
-                keysHeld.Remove(_key);
-            }
-        }
-
-        /// <summary>The host holds a mouse button or releases it.</summary>
-        public static void HoldMouse(int _button, bool _held)
-        {
-            buttonsHeld[_button] = _held;
         }
 
         internal static void EndFrame()
@@ -349,12 +307,6 @@ namespace UnityEngine
     public static class Cursor
     {
         public static bool visible = true;
-    }
-
-    public static class Application
-    {
-        public static bool isPlaying = true;
-        public static string dataPath = AppContext.BaseDirectory;
     }
 
     /// <summary>The console: every log goes to standard error, and the host may read the last lines.</summary>

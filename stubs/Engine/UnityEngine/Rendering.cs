@@ -54,16 +54,6 @@ namespace UnityEngine
             floats[_name] = _value;
         }
 
-        public void SetColor(string _name, Color _value)
-        {
-            others[_name] = _value;
-        }
-
-        public void SetTexture(string _name, Texture _value)
-        {
-            others[_name] = _value;
-        }
-
         public void SetMatrix(string _name, Matrix4x4 _value)
         {
             others[_name] = _value;
@@ -79,25 +69,15 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode;
-        public TextureWrapMode wrapMode;
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RGB24 = 3 }
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
     /// <summary>A texture of pixels; reads clamp to its edges.</summary>
     public class Texture2D : Texture
     {
         internal Color[] pixels;
 
-        public Texture2D(int _width, int _height) : this(_width, _height, TextureFormat.RGBA32, false)
-        {
-        }
-
-        public Texture2D(int _width, int _height, TextureFormat _format, bool _mipChain)
+        public Texture2D(int _width, int _height)
         {
             width = _width;
             height = _height;
@@ -170,10 +150,6 @@ namespace UnityEngine
             height = _height;
             pixels = new Color[_width * _height];
         }
-
-        public RenderTexture(int _width, int _height, int _depth, RenderTextureFormat _format) : this(_width, _height, _depth)
-        {
-        }
     }
 
     public static class Graphics
@@ -188,16 +164,6 @@ namespace UnityEngine
     {
         public Rect rect = new Rect(0, 0, 100, 100);
         public Texture2D texture;
-
-        public Vector2 pivot
-        {
-            get { return rect.size / 2; }
-        }
-
-        public static Sprite Create(Texture2D _texture, Rect _rect, Vector2 _pivot)
-        {
-            return new Sprite { texture = _texture, rect = _rect };
-        }
     }
 
     public class Font : Object
@@ -226,11 +192,8 @@ namespace UnityEngine
     /// <summary>An orthographic camera looking down z: converts between screen, viewport and world.</summary>
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
-        public Color backgroundColor;
         public RenderTexture targetTexture;
-        public int cullingMask = -1;
 
         public static Camera main
         {
@@ -288,10 +251,6 @@ namespace UnityEngine
         {
             return ViewportToScreenPoint(WorldToViewportPoint(_p));
         }
-
-        public void Render()
-        {
-        }
     }
 
     public class Renderer : Component
@@ -316,7 +275,6 @@ namespace UnityEngine
         }
 
         public int sortingOrder;
-        public string sortingLayerName = "Default";
     }
 
     public sealed class SpriteRenderer : Renderer
@@ -352,27 +310,16 @@ namespace UnityEngine
 
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
-        public bool playOnAwake = true;
 
         public bool isPlaying
         {
             get { return endTime >= 0f && (loop || Time.time < endTime); }
         }
 
-        public float time
-        {
-            get { return isPlaying && clip != null ? (Time.time - (endTime - clip.length)) : 0f; }
-        }
-
         public void Play()
         {
             endTime = clip != null ? Time.time + clip.length : -1f;
-        }
-
-        public void PlayOneShot(AudioClip _clip, float _volume = 1f)
-        {
         }
 
         public void Stop()
@@ -389,11 +336,6 @@ namespace UnityEngine
     {
         public int fontSize;
         public Font font;
-    }
-
-    public class GUIContent
-    {
-        public string text;
     }
 
     /// <summary>Immediate-mode GUI: the frame's labels are kept so that the host can print them.</summary>
@@ -437,17 +379,13 @@ namespace UnityEngine
 
     public class PhysicsMaterial2D : Object
     {
-        public float bounciness;
-        public float friction = 0.4f;
     }
 
     /// <summary>A body that falls under gravity each frame.</summary>
     public sealed class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        public float gravityScale = 1f;
         public PhysicsMaterial2D sharedMaterial;
-        public bool isKinematic;
     }
 
     public abstract class Collider2D : Behaviour
@@ -478,29 +416,8 @@ namespace UnityEngine
         }
     }
 
-    public sealed class CircleCollider2D : Collider2D
-    {
-        public float radius = 0.5f;
-
-        internal override Rect Bounds
-        {
-            get
-            {
-                float r = radius * Mathf.Abs(transform.lossyScale.x);
-                Vector2 c = (Vector2)transform.position + offset;
-                return new Rect(c.x - r, c.y - r, 2 * r, 2 * r);
-            }
-        }
-    }
-
     public class Collision2D
     {
-        public Collider2D collider;
-
-        public GameObject gameObject
-        {
-            get { return collider != null ? collider.gameObject : null; }
-        }
     }
 
     /// <summary>Moves the bodies and reports first overlaps with trigger colliders.</summary>
@@ -531,11 +448,8 @@ namespace UnityEngine
             List<Collider2D> triggers = ActiveColliders().Where(c => c.isTrigger).ToList();
             foreach (Rigidbody2D body in bodies)
             {
-                if (!body.isKinematic)
-                {
-                    body.velocity += gravity * body.gravityScale * Time.deltaTime;
-                    body.transform.position += (Vector3)(body.velocity * Time.deltaTime);
-                }
+                body.velocity += gravity * Time.deltaTime;
+                body.transform.position += (Vector3)(body.velocity * Time.deltaTime);
                 foreach (Collider2D own in body.GetComponents<Collider2D>().Where(c => c.enabled))
                 {
                     foreach (Collider2D trigger in triggers.Where(t => t.gameObject != body.gameObject))

@@ -37,11 +37,6 @@ namespace UnityEngine
             return children.FirstOrDefault(c => c.name == _name);
         }
 
-        public Transform Find(string _name)
-        {
-            return FindChild(_name);
-        }
-
         public IEnumerator GetEnumerator()
         {
             return children.ToList().GetEnumerator();
@@ -156,11 +151,6 @@ namespace UnityEngine
         #endregion
 
         #region World space
-
-        public Matrix4x4 localToWorldMatrix
-        {
-            get { return Matrix4x4.TRS(position, rotation, lossyScale); }
-        }
 
         public Vector3 position
         {

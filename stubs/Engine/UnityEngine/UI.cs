@@ -9,14 +9,9 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public sealed class Canvas : Behaviour
     {
         public float scaleFactor = 1f;
-        public RenderMode renderMode;
-        public Camera worldCamera;
-        public int sortingOrder;
 
         public Rect pixelRect
         {
@@ -35,7 +30,6 @@ namespace UnityEngine
         public float alpha = 1f;
         public bool interactable = true;
         public bool blocksRaycasts = true;
-        public bool ignoreParentGroups;
     }
 
     public sealed class CanvasRenderer : Component
@@ -46,7 +40,6 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 _arg0);
 
     public abstract class UnityEventBase
     {
@@ -64,16 +57,6 @@ namespace UnityEngine.Events
             listeners.Add(_call);
         }
 
-        public void RemoveListener(UnityAction _call)
-        {
-            listeners.Remove(_call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
         public void Invoke()
         {
             foreach (UnityAction a in listeners.ToList())
@@ -89,53 +72,14 @@ namespace UnityEngine.Events
             return copy;
         }
     }
-
-    [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        private List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> _call)
-        {
-            listeners.Add(_call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
-        public void Invoke(T0 _arg)
-        {
-            foreach (UnityAction<T0> a in listeners.ToList())
-            {
-                a(_arg);
-            }
-        }
-
-        internal override UnityEventBase Copy()
-        {
-            var copy = (UnityEvent<T0>)MemberwiseClone();
-            copy.listeners = listeners.ToList();
-            return copy;
-        }
-    }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public class BaseEventData
-    {
-    }
-
     /// <summary>A pointer event that the host sends: its screen position.</summary>
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public Vector2 position;
-        public Vector2 delta;
-        public int button;
-        public GameObject pointerEnter;
-        public GameObject pointerDrag;
     }
 
     public interface IEventSystemHandler
@@ -150,11 +94,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerUpHandler : IEventSystemHandler
     {
         void OnPointerUp(PointerEventData _eventData);
-    }
-
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData _eventData);
     }
 
     public interface IPointerEnterHandler : IEventSystemHandler
@@ -204,10 +143,6 @@ namespace UnityEngine.EventSystems
                 {
                     return false;
                 }
-                if (g != null && g.enabled && g.ignoreParentGroups)
-                {
-                    break;
-                }
             }
             return true;
         }
@@ -238,8 +173,6 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-
     /// <summary>Something drawn in the UI: a colour and a material, never drawn here.</summary>
     public abstract class Graphic : MonoBehaviour
     {
@@ -278,10 +211,6 @@ namespace UnityEngine.UI
         {
         }
 
-        public virtual void SetMaterialDirty()
-        {
-        }
-
         public void CrossFadeAlpha(float _alpha, float _duration, bool _ignoreTimeScale)
         {
             color = new Color(color.r, color.g, color.b, _alpha);
@@ -293,19 +222,13 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public sealed class Image : MaskableGraphic
+    public sealed class Image : Graphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
 
         public Sprite sprite;
-        public Sprite overrideSprite;
         public Type type;
         public float fillAmount = 1f;
-        public bool preserveAspect;
 
         public void SetNativeSize()
         {
@@ -316,23 +239,19 @@ namespace UnityEngine.UI
         }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         public Texture texture;
     }
 
     /// <summary>A text: the string is kept; no glyphs are laid out.</summary>
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         [SerializeField]
         private string textField = "";
 
         public Font font;
         public int fontSize = 14;
-        public FontStyle fontStyle;
-        public TextAnchor alignment;
-        public float lineSpacing = 1f;
-        public bool supportRichText = true;
 
         public virtual string text
         {
@@ -349,19 +268,7 @@ namespace UnityEngine.UI
         {
             get { return null; }
         }
-
-        public float preferredHeight
-        {
-            get { return fontSize * lineSpacing * (1 + text.Count(c => c == '\n')); }
-        }
-
-        public float preferredWidth
-        {
-            get { return fontSize * 0.5f * text.Split('\n').Max(l => l.Length); }
-        }
     }
-
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public struct UIVertex
     {
@@ -402,25 +309,13 @@ namespace UnityEngine.UI
     {
         public Color normalColor;
         public Color highlightedColor;
-        public Color pressedColor;
-        public Color disabledColor;
-        public float colorMultiplier;
-        public float fadeDuration;
-
-        public static ColorBlock defaultColorBlock
-        {
-            get
-            {
-                return new ColorBlock { normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f };
-            }
-        }
     }
 
     /// <summary>A control the player can use; the host's presses respect interactable.</summary>
     public class Selectable : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
         public bool interactable = true;
-        public ColorBlock colors = ColorBlock.defaultColorBlock;
+        public ColorBlock colors = new ColorBlock { normalColor = Color.white, highlightedColor = Color.white };
         public Graphic targetGraphic;
 
         public Image image
@@ -450,10 +345,6 @@ namespace UnityEngine.UI
                 if (g != null && g.enabled && !g.interactable)
                 {
                     return false;
-                }
-                if (g != null && g.enabled && g.ignoreParentGroups)
-                {
-                    break;
                 }
             }
             return true;
@@ -490,41 +381,17 @@ namespace UnityEngine.UI
     public class ScrollRect : MonoBehaviour
     {
         public RectTransform content;
-        public RectTransform viewport;
         public float horizontalNormalizedPosition;
-        public float verticalNormalizedPosition;
     }
 
     public class LayoutElement : MonoBehaviour
     {
-        public bool ignoreLayout;
-        public float minWidth = -1f;
         public float minHeight = -1f;
-        public float preferredWidth = -1f;
-        public float preferredHeight = -1f;
-        public float flexibleWidth = -1f;
-        public float flexibleHeight = -1f;
     }
 
-    [Serializable]
-    public class RectOffset
-    {
-        public int left;
-        public int right;
-        public int top;
-        public int bottom;
-    }
-
-    public abstract class LayoutGroup : MonoBehaviour
-    {
-        public RectOffset padding = new RectOffset();
-        public TextAnchor childAlignment;
-    }
-
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    public abstract class HorizontalOrVerticalLayoutGroup : MonoBehaviour
     {
         public float spacing;
-        public bool childForceExpandWidth = true;
         public bool childForceExpandHeight = true;
         public bool childControlWidth = true;
         public bool childControlHeight = true;
@@ -538,20 +405,7 @@ namespace UnityEngine.UI
     {
     }
 
-    public class GridLayoutGroup : LayoutGroup
+    public class GridLayoutGroup : MonoBehaviour
     {
-        public Vector2 cellSize;
-        public Vector2 spacing;
-    }
-
-    public class ContentSizeFitter : MonoBehaviour
-    {
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform _layoutRoot)
-        {
-        }
     }
 }
