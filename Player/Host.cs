@@ -49,7 +49,7 @@ namespace Player
                     return true;
                 case "press":
                     Look();
-            Button button = Target(words, 1)?.GetComponent<Button>();
+                    Button button = Target(words, 1)?.GetComponent<Button>();
                     if (button == null || !button.Press())
                     {
                         output.WriteLine("(nothing to press there)");
@@ -86,7 +86,7 @@ namespace Player
                     output.Write(Look());
                     return true;
                 default:
-                    output.WriteLine("commands: look, press N, click, key X, map X Y, hover N, leave N, drag N, drop N, wait S, quit");
+                    output.WriteLine("commands: look, press N, click, key X, map X Y, hover N, leave N, drag N, drop [N], wait S, quit");
                     return true;
             }
             Settle();

@@ -366,14 +366,21 @@ namespace UnityEngine.UI
             get { return isActiveAndEnabled && IsInteractable() && ExecuteEvents.CanReceive(gameObject); }
         }
 
-        /// <summary>A pointer click, as the event system sends it: nothing when the button can't be used.</summary>
+        /// <summary>A pointer click, as the event system sends it: nothing when the button can't be used; an exception is logged.</summary>
         public bool Press()
         {
             if (!Pressable)
             {
                 return false;
             }
-            onClick.Invoke();
+            try
+            {
+                onClick.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             return true;
         }
     }
