@@ -147,7 +147,7 @@ namespace Player
             FallingRune[] runes = capsule.GetComponentsInChildren<FallingRune>();
             int good = runes.Count(r => r.GetComponent<SpriteRenderer>().sprite == r.goodSprite);
             int bad = runes.Count(r => r.GetComponent<SpriteRenderer>().sprite == r.badSprite);
-            text.text = "Capsule: needle " + Mathf.RoundToInt(angle > 180f ? angle - 360f : angle) + " deg, "
+            text.text = "[capsule] needle " + Mathf.RoundToInt(angle > 180f ? angle - 360f : angle) + " deg, "
                 + capsule.runeLights.Count(l => l.enabled) + " rune lights, runes: " + good + " good, " + bad + " bad, " + (runes.Length - good - bad) + " blank";
         }
     }
@@ -173,7 +173,7 @@ namespace Player
 
         private void LateUpdate()
         {
-            text.text = "Gauge: " + Mathf.RoundToInt(board.gaugePositive.fillAmount * 100f) + "%";
+            text.text = "[deal] gauge " + Mathf.RoundToInt(board.gaugePositive.fillAmount * 100f) + "%";
         }
     }
 

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -204,7 +205,7 @@ namespace Player
             {
                 PlayerLoop.Run(0.25f);
                 string now = Look();
-                seen.AddRange(now.Split('\n').Where(l => l.Length > 0 && !l.StartsWith("(") && !l.StartsWith("[map]") && !seen.Contains(l)));
+                seen.AddRange(now.Split('\n').Where(l => l.Length > 0 && !l.StartsWith("(") && (!l.StartsWith("[") || l.StartsWith("[gui]")) && !seen.Contains(l)));
                 still = now == last && Time.time >= PlayerLoop.LongWaitsEnd ? still + 0.25f : 0f;
                 last = now;
                 if (still >= 1f)
@@ -260,6 +261,9 @@ namespace Player
                 }
             }
         }
+
+        /// <summary>The rich-text markup that a text draws as colour or style, not as letters.</summary>
+        private static readonly Regex RichText = new Regex("</?(color|b|i|size|a)\\b[^>]*>");
 
         private static IEnumerable<GameObject> Roots()
         {
@@ -325,7 +329,7 @@ namespace Player
             Text text = _t.GetComponent<Text>();
             if (text != null && text.enabled && !string.IsNullOrWhiteSpace(text.text) && (button == null || !_t.IsChildOf(button.transform)) && !InsideButton(_t))
             {
-                _seen.Add((text.text.Trim(), null));
+                _seen.Add((RichText.Replace(text.text, "").Trim(), null));
             }
             foreach (Transform child in _t)
             {

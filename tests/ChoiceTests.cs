@@ -69,6 +69,12 @@ namespace Tests
                 .Where(l => l.StartsWith("(")).Select(l => l.Substring(l.IndexOf(": ") + 2)).Where(l => l != "<" && l != ">" && l != "Owl").ToArray();
         }
 
+        /// <summary>The texts on screen whose word is marked as a link.</summary>
+        private static string[] Marked(string _word)
+        {
+            return Object.FindObjectsOfType<TextWithEvents>().Select(t => t.text).Where(t => t.Contains("<color=#ffffffff>" + _word + "</color>")).ToArray();
+        }
+
         #endregion
 
         [Fact]
@@ -77,11 +83,11 @@ namespace Tests
             Session s = Tour();
             string first = s.host.Look();
             Assert.Contains("button: well", first);
-            Assert.Contains("the old <color=#ffffffff>well</color> by the road.", first);
+            Assert.Contains("the old <color=#ffffffff>well</color> by the road.", Marked("well").Single());
 
             string second = Pick(s, "button: well");
             Assert.Contains("The shaft is dry.", second);
-            Assert.Single(second.Split("<color=#ffffffff>well</color>").Skip(1));
+            Assert.Single(Marked("well"));
             Assert.Contains("the old well by the road.\nThe shaft is dry.", second);
             Assert.Equal(2, Pick(s, "button: well").Split("The shaft is dry.").Length - 1);
         }

@@ -68,7 +68,8 @@ namespace Tests
             screen = s.Choose("Continue");
             Assert.Contains("You own 3 wooden things; the axe is now worth 6 crowns. The old coins are gone.", screen);
             Assert.Contains("button: Walk on", screen);
-            Assert.Contains("A wooden <color=#ffffffff>door</color> lies", screen);
+            Assert.Contains("A wooden door lies", screen);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<TextWithEvents>(), t => t.text.Contains("A wooden <color=#ffffffff>door</color> lies"));
 
             Assert.Contains("You lift the door.", s.Choose("door"));
         }

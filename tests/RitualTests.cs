@@ -14,7 +14,7 @@ namespace Tests
             s.Choose("Read the runes");
             s.Choose("Sleep on it first");
             // G_CONSISTENCY is 2 from the intro and 1 more now; the needle turns 10 degrees a point.
-            Assert.Contains("Capsule: needle -30 deg, 12 rune lights", s.Choose("Read them now"));
+            Assert.Contains("[capsule] needle -30 deg, 12 rune lights", s.Choose("Read them now"));
 
             s.Do("click");
             string end = s.Do("wait 12");
@@ -25,7 +25,7 @@ namespace Tests
 
             string camp = s.Do("click");
             Assert.Contains("button: Read the runes", camp);
-            Assert.DoesNotContain("Capsule:", camp);
+            Assert.DoesNotContain("[capsule]", camp);
         }
 
         /// <summary>The spawn point is set over the good zone, the bad zone, or neither.</summary>

@@ -122,7 +122,7 @@ namespace Tests
             string selected = string.Join(" ", lines.Where(l => l.EndsWith("[selected]")).Select(l => l.Substring(1, l.IndexOf(')') - 1)));
             Assert.Equal(_selected, selected);
             Assert.Equal(_deal, lines.Any(l => l.EndsWith("button: Deal")));
-            Assert.Contains("Gauge: " + _gauge, lines);
+            Assert.Contains("[deal] gauge " + _gauge, lines);
         }
     }
 }
