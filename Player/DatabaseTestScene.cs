@@ -12,9 +12,7 @@ namespace Player
     {
         public static DatabaseTest Build()
         {
-            GameObject root = Node("DatabaseTest");
-            root.SetActive(false);
-            Add<Camera>(Node("Main Camera", root.transform).transform).tag = "MainCamera";
+            GameObject root = SceneRoot("DatabaseTest", out Canvas _);
 
             DatabaseTest test = Node("Database", root.transform).AddComponent<DatabaseTest>();
             test.itemAttributeSet = GameScene.ItemAttributeSet();

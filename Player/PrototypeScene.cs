@@ -28,12 +28,7 @@ namespace Player
 
         private void BuildScene(string _storyJson)
         {
-            root = Node("Prototype");
-            root.SetActive(false);
-
-            Camera main = Add<Camera>(Node("Main Camera", root.transform).transform);
-            main.tag = "MainCamera";
-            Canvas canvas = Add<Canvas>(UINode("Canvas", root.transform));
+            root = SceneRoot("Prototype", out Canvas canvas);
 
             handler = Node("InkHandler", root.transform).AddComponent<InkHandler>();
             GameScene.Set(handler, "inkJSONAsset", new TextAsset(_storyJson) { name = "prototype" });
@@ -84,7 +79,7 @@ namespace Player
             GameScene.Set(handler, "runePanel", runePanel);
             GameScene.Set(handler, "writtenRunesPanel", UINode("WrittenRunesPanel", canvas.transform));
 
-            BuildPrefabs(main);
+            BuildPrefabs(root.GetComponentInChildren<Camera>(true));
             BuildAssets();
 
             root.SetActive(true);

@@ -14,6 +14,16 @@ namespace Player
 
         #region Objects
 
+        /// <summary>A scene's root, inactive until the scene is wired, with the main camera and a canvas.</summary>
+        public static GameObject SceneRoot(string _name, out Canvas _canvas)
+        {
+            GameObject root = Node(_name);
+            root.SetActive(false);
+            Add<Camera>(Node("Main Camera", root.transform).transform).tag = "MainCamera";
+            _canvas = Add<Canvas>(UINode("Canvas", root.transform));
+            return root;
+        }
+
         /// <summary>A new object under a parent.</summary>
         public static GameObject Node(string _name, Transform _parent = null)
         {
