@@ -71,11 +71,8 @@ namespace Player
         private DealItem DealCellPrefab()
         {
             RectTransform cell = UIPrefab("DealItem");
-            Image image = Add<Image>(cell);
-            Button button = Add<Button>(cell);
-            button.targetGraphic = image;
             ObjectButton ob = Add<ObjectButton>(cell);
-            ob.button = button;
+            ob.button = ImageButton<Button>(cell);
             // The tint of a selection goes on the cell, the hover fade on the item's picture.
             ob.image = UI<Image>("ItemImage", cell);
             ob.text = Label("Text", cell);

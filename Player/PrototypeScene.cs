@@ -117,16 +117,6 @@ namespace Player
             GameScene.Set(handler, "runedropPrefab", runePicto);
         }
 
-        private static TextButton LinkPrefab(string _name)
-        {
-            RectTransform link = UIPrefab(_name);
-            Image image = Add<Image>(link);
-            image.color = Color.clear;
-            TextButton button = Add<TextButton>(link);
-            button.targetGraphic = image;
-            return button;
-        }
-
         #endregion
 
         #region Assets: items, runes, deck

@@ -62,14 +62,29 @@ namespace Player
             return t;
         }
 
+        /// <summary>A button of that kind on an object, drawn by an image there.</summary>
+        public static T ImageButton<T>(RectTransform _on) where T : Button
+        {
+            Image image = Add<Image>(_on);
+            T button = Add<T>(_on);
+            button.targetGraphic = image;
+            return button;
+        }
+
         /// <summary>A button with an image and a child text.</summary>
         public static Button NewButton(string _name, Transform _parent, string _label)
         {
-            Image image = UI<Image>(_name, _parent);
-            Button b = Add<Button>(image);
-            b.targetGraphic = image;
+            Button b = ImageButton<Button>(UINode(_name, _parent));
             Label("Text", b.transform, _label);
             return b;
+        }
+
+        /// <summary>A link prefab, laid over a word of a text: a TextButton drawn clear.</summary>
+        public static TextButton LinkPrefab(string _name)
+        {
+            TextButton button = ImageButton<TextButton>(UIPrefab(_name));
+            button.image.color = Color.clear;
+            return button;
         }
 
         /// <summary>The holder of the prefabs: inactive, so that its objects never run.</summary>
