@@ -134,7 +134,7 @@ namespace Player
             if (target != null && ExecuteEvents.CanReceive(target))
             {
                 PointerEventData data = Pointer();
-                if (Handle<IPointerDownHandler>(target, h => h.OnPointerDown(data)) | Handle<IBeginDragHandler>(target, h => h.OnBeginDrag(data)))
+                if (ExecuteEvents.Send<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown(d)) | ExecuteEvents.Send<IBeginDragHandler>(target, data, (h, d) => h.OnBeginDrag(d)))
                 {
                     dragged = target;
                 }
@@ -157,36 +157,19 @@ namespace Player
             GameObject released = dragged != null ? dragged : over;
             dragged = null;
             PointerEventData data = Pointer();
-            bool taken = released != null && released.activeInHierarchy && Handle<IPointerUpHandler>(released, h => h.OnPointerUp(data));
-            if (over != null && ExecuteEvents.CanReceive(over))
+            bool taken = released != null && released.activeInHierarchy && ExecuteEvents.Send<IPointerUpHandler>(released, data, (h, d) => h.OnPointerUp(d));
+            if (over != null)
             {
-                taken |= Handle<IDropHandler>(over, h => h.OnDrop(data));
+                taken |= ExecuteEvents.Execute<IDropHandler>(over, data, (h, d) => h.OnDrop(d));
             }
             if (released != null && released.activeInHierarchy)
             {
-                taken |= Handle<IEndDragHandler>(released, h => h.OnEndDrag(data));
+                taken |= ExecuteEvents.Send<IEndDragHandler>(released, data, (h, d) => h.OnEndDrag(d));
             }
             if (!taken)
             {
                 output.WriteLine("(nothing there takes that)");
             }
-        }
-
-        private static bool Handle<T>(GameObject _target, Action<T> _call) where T : IEventSystemHandler
-        {
-            T[] handlers = _target.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToArray();
-            foreach (T h in handlers)
-            {
-                try
-                {
-                    _call(h);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
-            return handlers.Length > 0;
         }
 
         /// <summary>

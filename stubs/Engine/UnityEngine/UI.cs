@@ -150,10 +150,12 @@ namespace UnityEngine.EventSystems
         /// <summary>Sends a pointer event to every handler of that kind on the object.</summary>
         public static bool Execute<T>(GameObject _target, PointerEventData _data, Action<T, PointerEventData> _call) where T : IEventSystemHandler
         {
-            if (!CanReceive(_target))
-            {
-                return false;
-            }
+            return CanReceive(_target) && Send(_target, _data, _call);
+        }
+
+        /// <summary>Sends a pointer event to the object's handlers without a raycast, as to an object being dragged.</summary>
+        public static bool Send<T>(GameObject _target, PointerEventData _data, Action<T, PointerEventData> _call) where T : IEventSystemHandler
+        {
             T[] handlers = _target.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToArray();
             foreach (T h in handlers)
             {
