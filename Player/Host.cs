@@ -60,11 +60,19 @@ namespace Player
                     Input.PressMouse(0);
                     break;
                 case "key":
-                    Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
+                    if (!Enum.TryParse(words.ElementAtOrDefault(1), true, out KeyCode key))
+                    {
+                        goto default;
+                    }
+                    Input.PressKey(key);
                     break;
                 case "map":
+                    if (!Number(words, 1, out float x) || !Number(words, 2, out float y))
+                    {
+                        goto default;
+                    }
                     var screen = UnityEngine.Object.FindObjectOfType<MapPanelScreen>();
-                    Input.mousePosition = new Vector3(Number(words[1]), Number(words[2]));
+                    Input.mousePosition = new Vector3(x, y);
                     if (screen == null || !ExecuteEvents.Execute<IPointerDownHandler>(screen.gameObject, Pointer(), (h, d) => h.OnPointerDown(d)))
                     {
                         output.WriteLine("(the map does not take clicks now)");
@@ -83,7 +91,11 @@ namespace Player
                     Drop(words);
                     break;
                 case "wait":
-                    PlayerLoop.Run(Number(words[1]));
+                    if (!Number(words, 1, out float seconds))
+                    {
+                        goto default;
+                    }
+                    PlayerLoop.Run(seconds);
                     output.Write(Look());
                     return true;
                 default:
@@ -96,9 +108,10 @@ namespace Player
             return true;
         }
 
-        private static float Number(string _word)
+        /// <summary>Reads word N as a number; false when it is missing or no number.</summary>
+        private static bool Number(string[] _words, int _index, out float _value)
         {
-            return float.Parse(_word, CultureInfo.InvariantCulture);
+            return float.TryParse(_words.ElementAtOrDefault(_index), NumberStyles.Float, CultureInfo.InvariantCulture, out _value);
         }
 
         private GameObject Target(string[] _words, int _index)

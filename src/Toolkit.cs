@@ -114,10 +114,19 @@ public static class Toolkit
     /// <summary>
     /// Converts an int, float, double, bool or string to T as ink does: numbers truncate to int,
     /// non-zero is true, true is 1, strings are parsed with the invariant culture. Returns the
-    /// boxed T, the value itself when it already is a T, or null when it can't be converted.
+    /// boxed T, the value itself when it already is a T, or null when it can't be converted. A
+    /// string coerced to object (a "$" line's value for a function that takes any value) becomes
+    /// the int, float or bool that it reads as, or stays text.
     /// </summary>
     public static object TryCoerce<T>(object _value)
     {
+        if (_value is string && typeof(T) == typeof(object))
+        {
+            string text = ((string)_value).Trim();
+            if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int whole)) return whole;
+            if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float real)) return real;
+            if (bool.TryParse(text, out bool flag)) return flag;
+        }
         if (_value is T)
         {
             return _value;

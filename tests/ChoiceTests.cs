@@ -221,7 +221,7 @@ namespace Tests
             Assert.DoesNotContain("$", all);
             foreach (string line in new[]
             {
-                "A new lamp costs 10.5.", "The second one is a dented lamp; the spare rope is frayed: yes.",
+                "A new lamp costs 10.5.", "The second one is a dented lamp worth 5.5; the spare rope is frayed: yes.",
                 "You have 1 axe (true) and 1 banana.", "The lamp is yours (true); the peddler takes his bread back (true).",
                 "The wooden tool is the axe; 3 things are tools or food, 2 of them food.",
                 "The costly metal thing is the lamp; 1 tool is not food.", "Peddler:\nI carry 1 lamp, the hermit 1 cat.",

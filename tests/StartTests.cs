@@ -15,5 +15,16 @@ namespace Tests
             Assert.DoesNotContain("button: Start", screen);
             Assert.DoesNotContain("Loading...", screen);
         }
+
+        [Theory]
+        [InlineData("key Foo")]
+        [InlineData("map 1 b")]
+        [InlineData("wait")]
+        public void AMistypedArgumentListsTheCommandsAndThePlayerGoesOn(string _command)
+        {
+            Session s = Session.Game();
+            Assert.StartsWith("commands: ", s.Do(_command));
+            Assert.Contains("button: Start", s.Do("look"));
+        }
     }
 }

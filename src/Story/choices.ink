@@ -107,13 +107,16 @@ Ada's cat sniffs at your bags.
 ~ temp price = ext_GetValue(lamp, "price")
 A new lamp costs {price}.
 $NewObj:lamp
-$SetValue:{OUTPUT_0},description,a dented lamp
-$GetValue:{OUTPUT_0},description
+~ temp second = OUTPUT_0
+$SetValue:{second},description,a dented lamp
+$SetValue:{second},price,4.5
+$IncrementValue:{second},price,1
+$GetValue:{second},description
 ~ temp dented = OUTPUT_0
 $NewObj:rope
 $SetSpecialValue:{OUTPUT_0},frayed,yes
 $GetSpecialValue:{OUTPUT_0},frayed
-The second one is {dented}; the spare rope is frayed: {OUTPUT_0}.
+The second one is {dented} worth {ext_GetValue(second, "price")}; the spare rope is frayed: {OUTPUT_0}.
 // Inventories.
 ~ temp axes = ext_CountObj(INVENTORY, "itm_axe")
 ~ temp axe = ext_GetObj(INVENTORY, "itm_axe", 0)
