@@ -93,6 +93,25 @@ namespace Tests
         }
 
         [Fact]
+        public void QueriesReadDecimalsTheSameUnderACommaDecimalCulture()
+        {
+            Session.UnderCulture("de-DE", () =>
+            {
+                Queries.NewQuery_Advanced(Items(), "price>2.5&wooden", out List<AttributeDatabase> results, out _);
+                Assert.Equal("axe", Names(results));
+            });
+        }
+
+        [Fact]
+        public void ARemovedItemLeavesTheCountsAndIdsByName()
+        {
+            EnumerableDatabase inventory = Items();
+            Assert.True(inventory.RemoveInstance(Find(inventory, "rope")));
+            Assert.Equal(0, inventory.GetInstanceCount("itm_rope"));
+            Assert.Equal(0, inventory.GetInstanceId("itm_rope"));
+        }
+
+        [Fact]
         public void InappropriateItemsAreAddedFromTheOthersAsFarAsThereAreAny()
         {
             EnumerableDatabase inventory = Items();
@@ -121,11 +140,14 @@ namespace Tests
 
             AttributeDatabase.SetAttributeValueFromPath(axe.id, "wooden", 0);
             Assert.Equal(false, AttributeDatabase.GetAttributeValueFromPath(axe.id, "wooden"));
+            Assert.Equal("ERROR_NOT_FOUND", AttributeDatabase.SetAttributeValueFromPath(axe.id, "rusty", 1));
+            Assert.Equal("ERROR_NOT_FOUND", AttributeDatabase.AddAttributeValueFromPath(axe.id, "bag.coins", 1));
 
             Assert.Equal(false, Bridge("ink_GetSpecialValue", axe.id, "rusty"));
             Bridge("ink_SetSpecialValue", axe.id, "rusty", 2);
             Bridge("ink_SetSpecialValue", axe.id, "rusty", 3);
             Assert.Equal(3, Bridge("ink_GetSpecialValue", axe.id, "rusty"));
+            Assert.Null(axe.GetValueFromPath("attributes"));
         }
 
         [Theory]
@@ -227,6 +249,34 @@ namespace Tests
             Deck deck = _shuffled ? new ShuffledDeck("deck") : new WeightedDeck("deck");
             deck.AddNewToken(Q("zero"), 0, -1, -1);
             Assert.Equal(_expected, Draws(deck, 1));
+        }
+
+        [Fact]
+        public void ADrawnEntryPointWithoutAQuestGivesNoEventAndNoDuration()
+        {
+            Session.Game().Choose("Start");
+            var deck = new WeightedDeck("deck");
+            deck.AddEntryPoint(new Token(null, 0, 1, -1, -1));
+            Assert.Null(Bridge("ink_DrawEvent", deck.id));
+        }
+
+        [Fact]
+        public void RandomWithoutArgumentsGivesANewValueEachCall()
+        {
+            Toolkit.InitXXHash(7);
+            Assert.NotEqual(Bridge("ink_RandomHash", (object)new object[0]), Bridge("ink_RandomHash", (object)new object[0]));
+        }
+
+        [Fact]
+        public void ReferenceListSetAgainUnderItsNameIsRefilledBeforeTheFindersAreBuilt()
+        {
+            ReferenceLibrary l = Library();
+            Background a = ScriptableObject.CreateInstance<Background>(), b = ScriptableObject.CreateInstance<Background>();
+            (a.name, b.name) = ("Oasis", "Ruins");
+            l.SetReferenceList("decks", new[] { a }, o => o.name);
+            l.SetReferenceList("decks", new[] { b }, o => o.name);
+            l.BuildFinders();
+            Assert.Equal("ruins", l.GetReferenceList("decks").Single().key);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Player;
 using UnityEngine;
@@ -42,6 +43,21 @@ namespace Tests
             session.prototype = PrototypeScene.Build(Program.Story("prototype.json"));
             session.host.Settle();
             return session;
+        }
+
+        /// <summary>Runs the test under that culture, as a player's system set to it would.</summary>
+        public static void UnderCulture(string _name, System.Action _test)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(_name);
+            try
+            {
+                _test();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         /// <summary>Runs each command line and returns what the last one printed.</summary>

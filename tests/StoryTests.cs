@@ -56,6 +56,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ATrackStartedWithoutFadeAfterAFadeOutPlaysAtFullVolume()
+        {
+            Session s = Session.Game();
+            MusicManager music = s.game.manager.musicManager;
+            music.Command(new MusicCommand("road_theme", 0.1f, true));
+            music.Command(new MusicCommand(null, 0.1f, false));
+            music.Command(new MusicCommand("night_theme", 0f, true));
+            s.Do("wait 1");
+            Assert.Equal("night_theme", music.source.clip.name);
+            Assert.Equal(1f, music.source.volume);
+        }
+
+        [Fact]
         public void EndTagAndRestartKeyReturnToTheStartScreenAndTheStoryGoesOnWithoutIntro()
         {
             Session s = Started();
@@ -167,13 +180,24 @@ namespace Tests
         [InlineData("music:theme", "theme", true, 0.1f)]
         [InlineData("music:off", null, true, 0.1f)]
         [InlineData("music:theme,noloop,0.5", "theme", false, 0.5f)]
-        [InlineData("music:theme,0.5,noloop", "theme", false, 0.1f)]
+        [InlineData("music:theme,0.5,noloop", "theme", false, 0.5f)]
         public void MusicTags(string _tag, string _track, bool _loop, float _volume)
         {
             Parse(_tag, out _, out _, out _, out _, out List<MusicCommand> music, out _, out _, out _);
             Assert.Equal(_track, music.Single().target);
             Assert.Equal(_loop, music.Single().loop);
             Assert.Equal(_volume, music.Single().duration, 3);
+        }
+
+        [Fact]
+        public void WaitAndMusicNumbersReadTheSameUnderACommaDecimalCulture()
+        {
+            Session.UnderCulture("de-DE", () =>
+            {
+                Parse("wait:1.5 music:theme,noloop,0.5", out _, out _, out _, out _, out List<MusicCommand> music, out float wait, out _, out _);
+                Assert.Equal(1.5f, wait);
+                Assert.Equal(0.5f, music.Single().duration);
+            });
         }
 
         [Fact]

@@ -76,6 +76,10 @@ namespace Swing.ELRIVIO
 				if (database != null)
 				{
 					var element = (database).GetElementFromPath(_path);
+					if (element == null)
+					{
+						return "ERROR_NOT_FOUND";
+					}
 					// An int written to a bool attribute is converted so the stored type stays
 					// bool.
 					if (element.value is bool && _value is int)
@@ -112,14 +116,17 @@ namespace Swing.ELRIVIO
 						_path = _path.Substring(0, dotIndex);
 					}
 					var element = (database).GetElementFromPath(_path);
+					if (element == null)
+					{
+						return "ERROR_NOT_FOUND";
+					}
 					var newAtt = new FreeAttribute(name, _value);
 					((AttributeDatabase)element).AddInternal(newAtt);
 					if (element.value is bool && _value is int)
 					{
 						_value = ((int)_value).ToBool();
 					}
-					// This sets the parent's value, not the newly added attribute's.
-					element.value = _value;
+					newAtt.value = _value;
 					return "OK";
 				}
 				else

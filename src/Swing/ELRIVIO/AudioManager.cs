@@ -97,14 +97,14 @@ namespace Swing.ELRIVIO {
             return id;
         }
         /// <summary>
-        /// The fade multiplies the current volume again on every step, so it decays faster than
-        /// linearly. Stop is then called after the duration.
+        /// The fade scales the volume captured at the start, so it falls linearly to silence. Stop
+        /// is then called after the duration.
         /// </summary>
         private void StopSFX_Internal(int id, float duration)
         {
             float vol = sources[id].volume;
 
-            this.Process<bool>(duration, 0, (i, j) => { sources[id].volume = (1 - i) * sources[id].volume; });
+            this.Process<bool>(duration, 0, (i, j) => { sources[id].volume = (1 - i) * vol; });
 
             this.Schedule(() => { sources[id].Stop(); }, duration);
         }

@@ -53,9 +53,12 @@ namespace Swing.ELRIVIO
 
     public bool RemoveInstance(DataElement _data)
     {
-      // Only the base dictionary is updated; the element stays in finder, so the counts by name
-      // include removed items.
+      // The element also leaves finder, so the counts and ids by name no longer include it.
       var result = RemoveInternal(_data);
+      if (result)
+      {
+        GetInstances(_data.name)?.Remove(_data);
+      }
       return result;
     }
 

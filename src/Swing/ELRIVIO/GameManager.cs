@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -133,8 +134,8 @@ namespace Swing.ELRIVIO {
             runes.ForEach(r => r.Build());
 
             storyteller.Init();
-            // This subscription is added on every StartStory, so after a restart the handler is
-            // registered one more time.
+            // The handler is taken off before it is added, so a restart registers it only once.
+            storyteller.onTimeOfDayChanged -= mapPanel.OnTimeOfDayChanged;
             storyteller.onTimeOfDayChanged += mapPanel.OnTimeOfDayChanged;
             // The intro flag is passed to the story once and then cleared, so a game restarted
             // after EndStory skips the intro.
@@ -866,7 +867,7 @@ namespace Swing.ELRIVIO {
                         break;
 
                     case DealParameter.BALANCE:
-                        float diff = float.Parse(text);
+                        float diff = float.Parse(text, CultureInfo.InvariantCulture);
                         // A positive balance is money the player expects to receive; a negative
                         // one is added as a debt. For example, -5 adds 5 to leftToPay.
                         if(diff >= 0) {

@@ -588,7 +588,7 @@ namespace Swing.ELRIVIO
             if (lastDrawnEntryPoint != null)
             {
                 story.variablesState[INKVAR_ENTRYPOINT_ID] = lastDrawnEntryPoint.id;
-                story.variablesState[INKVAR_LAST_EVENT_DURATION] = lastDrawnQuest.duration;
+                story.variablesState[INKVAR_LAST_EVENT_DURATION] = lastDrawnQuest != null ? lastDrawnQuest.duration : -1;
             }
             else
             {
@@ -805,11 +805,11 @@ namespace Swing.ELRIVIO
 
         private static object ink_RandomHash(object[] args)
         {
-            // With no arguments the hash is seeded from inkRandomIterator, which this class never
-            // changes, so repeated calls return the same value. With arguments the result is a
-            // deterministic hash of them.
+            // With no arguments the hash is seeded from inkRandomIterator, which each call advances,
+            // so repeated calls return new values. With arguments the result is a deterministic
+            // hash of them.
             if (args.Length == 0)
-                return Toolkit.xxHashRandom.Value(inkRandomIterator);
+                return Toolkit.xxHashRandom.Value(inkRandomIterator++);
             int[] numbers = new int[args.Length];
             for (int i = 0; i < args.Length; i++)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Ink.Runtime;
 using UnityEngine.UI;
@@ -219,7 +220,7 @@ namespace Swing.ELRIVIO
 
                 foreach(var kvp in io._myDictionary) {
                     float n;
-                    if(float.TryParse(kvp.Value, out n))
+                    if(float.TryParse(kvp.Value, CultureInfo.InvariantCulture, out n))
                         item.Add(kvp.Key, n);
                     else
                         item.Add(kvp.Key, kvp.Value);
@@ -620,7 +621,7 @@ namespace Swing.ELRIVIO
                 text = text.TrimEnd(INLINE_TAG);
                 // A leading "<name>" tag is cut from the text. character stays null, so no
                 // per-character style is applied.
-                if(text.StartsWith("<")) {
+                if(text.StartsWith("<") && text.IndexOf(">") > 0) {
                     var endTag = text.IndexOf(">");
                     var characterName = text.Substring(1, endTag - 1);
                     text = text.Substring(endTag + 1);
@@ -726,7 +727,7 @@ namespace Swing.ELRIVIO
                 // float.Parse throw.
                 object val = 1f;
                 if(kvp.Length >= 2) { 
-                    val = float.Parse(kvp[1]);
+                    val = float.Parse(kvp[1], CultureInfo.InvariantCulture);
                 }
 
                 int results = (int)QueryProperty(val, key, "", ComparatorsOp.comparators[op]);
@@ -785,6 +786,7 @@ namespace Swing.ELRIVIO
                 } else {
                     if(arguments.Length < 2) {
                         Debug.LogError("No word specified for Grabbing Rune");
+                        return;
                     }
                     // The grab word must appear in the last paragraph, since it is turned into a
                     // link there.

@@ -1,5 +1,6 @@
 using Ink.Runtime;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Swing.Rune;
 
@@ -186,10 +187,9 @@ namespace Swing.ELRIVIO
                         break;
 
                     case TAG_WAIT:
-                        // float.Parse uses the current culture, so "0.5" can throw or misread
-                        // under a locale with a comma decimal separator. Also note that
-                        // "wait:0.5,x" is never split on commas here.
-                        _waitingTime = float.Parse(tagSplit[1]);
+                        // The number is read the same under every culture. Note that "wait:0.5,x"
+                        // is never split on commas here.
+                        _waitingTime = float.Parse(tagSplit[1], CultureInfo.InvariantCulture);
                         break;
 
                     case TAG_MUSIC:
@@ -206,9 +206,8 @@ namespace Swing.ELRIVIO
                             path = arg2[0];
                         }
                         // Every argument, including the path and "noloop", goes through TryParse.
-                        // A failed parse resets volume to 0.1, so only a numeric value in the last
-                        // position survives. "music:a,0.5,noloop" ends with volume 0.1, while
-                        // "music:a,noloop,0.5" ends with 0.5.
+                        // A failed parse leaves volume as it was, so "music:a,0.5,noloop" and
+                        // "music:a,noloop,0.5" both end with 0.5.
                         foreach (var a in arg2)
                         {
                             if (a == TAG_MUSIC_NOLOOP)
@@ -216,9 +215,9 @@ namespace Swing.ELRIVIO
                                 loop = false;
                             }
 
-                            if(!float.TryParse(a, out volume))
+                            if(float.TryParse(a, CultureInfo.InvariantCulture, out float value))
                             {
-                                volume = 0.1f;
+                                volume = value;
                             }
                         }
 
@@ -439,8 +438,8 @@ namespace Swing.ELRIVIO
         {
             var split = _modifier.Split(DEAL_MODIFIER_SEPARATOR);
             // The form is "name[,multiplier]", and the multiplier defaults to 1. For example,
-            // "gold,1.5" gives ("gold", 1.5). The parse depends on culture.
-            var multi = split.Length > 1 ? float.Parse(split[1]) : 1;
+            // "gold,1.5" gives ("gold", 1.5), under every culture.
+            var multi = split.Length > 1 ? float.Parse(split[1], CultureInfo.InvariantCulture) : 1;
             var modifier = new DealModifier(split[0], multi);
             return modifier;
         }

@@ -95,6 +95,8 @@ namespace Swing.ELRIVIO
 						else
 							if (!fadeIn)
 								source.Stop();
+							else
+								source.volume = 1;
 
 						// Waits for the fade to end, so commands never overlap on the one source.
 						yield return currentCommandCoroutine;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Swing.ELRIVIO
@@ -161,6 +162,8 @@ namespace Swing.ELRIVIO
 
 			}
 
+			// A request list without any matching clause matches nothing.
+			results = results ?? new List<AttributeDatabase>();
 			// add inapropriate
 			if (inapropriateAmount > 0 && results.Count > 0)
 			{
@@ -195,8 +198,10 @@ namespace Swing.ELRIVIO
 				List<AttributeDatabase> results = new List<AttributeDatabase>();
 				if (_location.GetContent() == null) return results;
 
+				object request = _value;
 				foreach (AttributeDatabase database in _location.GetContent())
 				{
+					_value = request;
 					if (_path == ALL_TAG)
 					{
 						results.Add(database);
@@ -213,10 +218,9 @@ namespace Swing.ELRIVIO
 						{
 							if (attValue is float)
 							{
-								// _value is reassigned inside the loop, so after the first typed
-								// match later records compare against the converted value, not the
-								// original string.
-								_value = float.Parse((string)_value);
+								// _value is converted for this record alone; each record starts again
+								// from the original string.
+								_value = float.Parse((string)_value, CultureInfo.InvariantCulture);
 							}
 							else if (attValue is int)
 							{
@@ -225,7 +229,7 @@ namespace Swing.ELRIVIO
 							else if (attValue is bool)
 							{
 								float f;
-								if (float.TryParse((string)_value, out f))
+								if (float.TryParse((string)_value, CultureInfo.InvariantCulture, out f))
 								{
 									// Numeric text maps to a bool by sign: "1" is true, "0" and
 									// "-2" are false.

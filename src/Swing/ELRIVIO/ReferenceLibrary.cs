@@ -167,7 +167,8 @@ namespace Swing.ELRIVIO
         public void SetReferenceList<T>(string _name, T[] _objects, Converter<T, string> _namingFunction)
             where T : ScriptableObject
         {
-            if (listFinder.TryGetValue(_name, out GenericReferenceList list))
+            GenericReferenceList list = genericReferenceLists.Find(l => l.name == _name);
+            if (list != null)
             {
                 list.list.Clear();
                 // The finder is emptied here and filled only by BuildFinders, so lookups on this

@@ -73,7 +73,7 @@ namespace Swing.ELRIVIO
 			if (!silent)
 			{
 				AudioManager.PlaySFX("hoursPass", false);
-				Debugger.Feedback("Time " + (delta >= 0 ? "+" : "-") + delta.ToString("##.##"), Color.blue, null, 2);
+				Debugger.Feedback("Time " + (delta >= 0 ? "+" : "") + delta.ToString("##.##"), Color.blue, null, 2);
 			}
 
 			// onDayEnd is raised on every change past 19, not once, so listeners must tolerate
