@@ -189,6 +189,34 @@ namespace Tests
             Assert.Equal(Vector2.zero, s.game.map.trailer.mapPosition);
         }
 
+        [Fact]
+        public void TheWellLeavesTheMapsOwnPlacesAloneAndTheOldTrackBackFindsThemWhole()
+        {
+            Session s = AtCamp(g => g.game.map.encounterMinInterval = g.game.map.encounterMaxInterval = 100f);
+            s.game.map.locationTemplates[0].persistentPick = true;
+            s.game.map.locationTemplates[0].GetDeck().AddEntryPoint(new Token(new ShuffledDeck("spring"), 0, 1, -1, -1));
+            s.Choose("Open the map");
+            var well = LocationGraphic.GetLocationGraphic((int)Story(s).variablesState["WELL_ID"]);
+            LocationGraphic home = Places().Single(l => l.hasEventCell && l.eventCellX == 0 && l.eventCellY == 0);
+            s.Choose("Drive on");
+            s.game.map.trailer.SetDestination(well);
+            Assert.Contains("it has run dry", s.Do("wait 3"));
+
+            s.Choose("Drive on");
+            s.game.map.trailer.SetDestination(new Vector2(40f, 0f));
+            s.Do("wait 9");
+            Assert.DoesNotContain(home, Places());
+            s.Choose("Leave the map");
+            s.Choose("Open the map");
+            s.Choose("Take the old track back");
+            s.Choose("Drive on");
+
+            LocationGraphic back = Places().Single(l => l.hasEventCell && l.eventCellX == 0 && l.eventCellY == 0);
+            Assert.Equal(home.mapPosition, back.mapPosition);
+            Assert.Null(back.monoDeck);
+            Assert.All(s.game.map.mapFolder.GetComponentsInChildren<SpriteRenderer>(true).Where(r => r.name.Contains(" sprite")), r => Assert.NotNull(r.GetComponentInChildren<LocationGraphic>(true)));
+        }
+
         [Theory]
         [InlineData(4, 0, 26.565f)]
         [InlineData(0, 4, 153.435f)]
@@ -319,6 +347,17 @@ namespace Tests
             }
 
             Assert.Equal(_placed, map.CreateLocation(map.locationTemplates[0], (int)at.x, (int)at.y) >= 0);
+        }
+
+        [Fact]
+        public void OnAllWaterTheStoryPlacesNoWellAndTheMapStillOpens()
+        {
+            Session s = AtCamp();
+            Paint(s.game.map, Color.blue);
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => s.Choose("Open the map")).Wait(30000));
+            Assert.Equal(-1, Story(s).variablesState["WELL_ID"]);
+            Assert.Contains("Drive on", s.host.Look());
         }
 
         #endregion

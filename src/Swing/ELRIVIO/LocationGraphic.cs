@@ -66,9 +66,9 @@ namespace Swing.ELRIVIO
                     EntryPointData pickedData = deck.Pick ().GetData ();
                     if (pickedData is Deck) {
                         monoDeck = (Deck)pickedData;
-                        // Uses eventCellX and eventCellY even when the location has no event cell,
-                        // in which case they keep their defaults.
-                        map.SetPersistentEvent (eventCellX, eventCellY, monoDeck);
+                        // Only a location with an event cell stores the pick on its cell.
+                        if (hasEventCell)
+                            map.SetPersistentEvent (eventCellX, eventCellY, monoDeck);
                         return monoDeck.id;
                     } else {
                         // If the pick is not a Deck, monoDeck stays null, so the next call picks
@@ -135,8 +135,8 @@ namespace Swing.ELRIVIO
         }
 
         public void Disable(){
-            // Uses the stored cell coordinates even without an event cell.
-            map.DisableEventCell (eventCellX, eventCellY);
+            if (hasEventCell)
+                map.DisableEventCell (eventCellX, eventCellY);
             icon.gameObject.SetActive (false);
         }
 

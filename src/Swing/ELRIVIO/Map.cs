@@ -446,9 +446,8 @@ namespace Swing.ELRIVIO
         }
 
         /// <summary>
-        /// Event cells are indexed around loadedZonePosition divided by eventGridStep, while
-        /// loadedZonePosition is updated only at the end. This pass therefore uses the previous
-        /// zone centre and not the new user position.
+        /// Event cells are indexed around the new user position divided by eventGridStep, and map
+        /// cells around the user position itself. loadedZonePosition takes that position at the end.
         /// </summary>
         void RefreshMapLoading(Vector2 userPosition)
         {
@@ -463,7 +462,7 @@ namespace Swing.ELRIVIO
             {
                 for (int y = -eventZoneWidth / 2; y <= eventZoneWidth / 2; y++)
                 {
-                    EventCell c = GetEventCell(x + (int)loadedZonePosition.x /eventGridStep, y + (int)loadedZonePosition.y / eventGridStep);
+                    EventCell c = GetEventCell(x + (int)userPosition.x /eventGridStep, y + (int)userPosition.y / eventGridStep);
 
                     toKeepEventCells.Add(c);
                     toUnloadEventCells.Remove(c);
@@ -495,7 +494,7 @@ namespace Swing.ELRIVIO
             {
                 for (int y = -loadedZoneHeight / 2; y <= loadedZoneHeight / 2; y++)
                 {
-                    MapCell c = GetMapCell(x + (int)loadedZonePosition.x, y + (int)loadedZonePosition.y);
+                    MapCell c = GetMapCell(x + (int)userPosition.x, y + (int)userPosition.y);
 
                     toKeepMapCells.Add(c);
                     toUnloadMapCells.Remove(c);
@@ -740,8 +739,9 @@ namespace Swing.ELRIVIO
             int spawnCellY;
 
             // Retries at hashed random angles and at 95-105% of the distance until placement
-            // succeeds. Placement without an event cell never displaces neighbours, so crowded or
-            // invalid terrain can keep this loop running.
+            // succeeds. Placement without an event cell never displaces neighbours, so on crowded or
+            // invalid terrain the loop gives up after 100 tries and the id is -1.
+            int tries = 0;
             do
             {
                 float angle = Toolkit.xxHashRandom.Value(Toolkit.GetRandomIterator(), originX, originY) * 360;
@@ -750,7 +750,7 @@ namespace Swing.ELRIVIO
                 spawnCellX = (int)newPosition.x;
                 spawnCellY = (int)newPosition.y;
             }
-            while (!TryInstantiateLocation(template, spawnCellX, spawnCellY, null, out locationId));
+            while (!TryInstantiateLocation(template, spawnCellX, spawnCellY, null, out locationId) && ++tries < 100);
 
             if (locationId >= 0)
             {
@@ -1012,7 +1012,8 @@ namespace Swing.ELRIVIO
         {
             if (_eventCell.locationGraphic != null)
             {
-                Destroy(_eventCell.locationGraphic.gameObject);
+                // With an icon the graphic sits on the icon, a child of the spawned prefab.
+                Destroy(_eventCell.locationGraphic.transform.parent == mapFolder.transform ? _eventCell.locationGraphic.gameObject : _eventCell.locationGraphic.transform.parent.gameObject);
                 allLocations.Remove(_eventCell.locationGraphic);
                 _eventCell.locationGraphic = null;
             }
@@ -1061,7 +1062,7 @@ namespace Swing.ELRIVIO
         {
             foreach (LocationGraphic lg in eventCell.embelishments)
             {
-                Destroy(lg.gameObject);
+                Destroy(lg.transform.parent == mapFolder.transform ? lg.gameObject : lg.transform.parent.gameObject);
             }
             eventCell.embelishments.Clear();
         }
