@@ -56,6 +56,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ACharacterMadeHiddenIsUnseenLaughsWithoutBlinkingSpinsToAnyCaseOfSymbolAndLeavesWithItsScene()
+        {
+            Session s = Started();
+            CharacterGraphic bob = Object.Instantiate(s.game.characters["bob"].graphicPrefab).GetComponent<CharacterGraphic>();
+            Assert.Equal(0f, bob.GetComponent<SpriteRenderer>().material.color.a);
+
+            bob.ApplyEmote(new Emote(EmoteType.LAUGH, null, null), out _);
+            bob.ApplyEmote(new Emote(EmoteType.HEAD_BUMP, null, "Star"), out _);
+            s.Do("wait 6");
+            Assert.False(bob.skeletonAnimation.AnimationState.tracks.ContainsKey(1));
+            Assert.Equal("star", bob.symbolRenderer.sprite.name);
+
+            Session.Game();
+            Assert.Empty(CharacterGraphic.activeCharacterGraphics);
+        }
+
+        [Fact]
         public void EndTagAndRestartKeyReturnToTheStartScreenAndTheStoryGoesOnWithoutIntro()
         {
             Session s = Started();

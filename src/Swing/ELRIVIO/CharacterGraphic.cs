@@ -13,8 +13,8 @@ namespace Swing.ELRIVIO
     public class CharacterGraphic : MonoBehaviour
     {
         /// <summary>
-        /// Every instance adds itself in Awake and nothing removes it except ClearAllCharacters, so
-        /// a character destroyed any other way stays listed.
+        /// Every instance adds itself in Awake and removes itself in OnDestroy; ClearAllCharacters
+        /// empties the list at once.
         /// </summary>
         public static List<CharacterGraphic> activeCharacterGraphics = new List<CharacterGraphic>();
 
@@ -47,8 +47,8 @@ namespace Swing.ELRIVIO
             activeCharacterGraphics.Add(this);
             foreach(Sprite symbol in symbols)
             {
-                // Keys are lower-cased, so HeadBump must be passed a lower-case symbol name; two
-                // sprites whose names differ only by case make Add throw.
+                // Keys are lower-cased, and HeadBump lower-cases its symbol name too; two sprites
+                // whose names differ only by case make Add throw.
                 symbolFinder.Add(symbol.name.ToLower(), symbol);
             }
             
@@ -75,7 +75,7 @@ namespace Swing.ELRIVIO
                 {
                     r.sharedMaterial.color = Color.white;
 
-                    if(isSpineAsset)
+                    if(isSpineAsset || hidden)
                         ((SpriteRenderer)r).material.color = Color.clear;
                 }
             }
@@ -87,6 +87,11 @@ namespace Swing.ELRIVIO
             {
                 eyeblinkCoroutine = StartCoroutine(Eyeblink());
             }
+        }
+
+        private void OnDestroy()
+        {
+            activeCharacterGraphics.Remove(this);
         }
 
         private IEnumerator Eyeblink(float _delay = 0)
@@ -246,10 +251,11 @@ namespace Swing.ELRIVIO
             var laughStart = this.skeletonAnimation.AnimationState.SetAnimation(0, "laugh_start", false);
             _duration = 0.2f;
             // The queue delay is the clip length, so idle starts right as laugh_start ends.
-            // Blinking resumes after the same delay, for example 1.5 s for a 1.5 s clip.
+            // A blinking character resumes after the same delay, for example 1.5 s for a 1.5 s clip.
             this.skeletonAnimation.AnimationState.AddAnimation(0, "idle", true, laughStart.AnimationEnd - laughStart.AnimationStart);
 
-            ResumeBlink(laughStart.AnimationEnd - laughStart.AnimationStart);
+            if(blink)
+                ResumeBlink(laughStart.AnimationEnd - laughStart.AnimationStart);
         }
 
         void HeadBump(string symbol, out float _duration)
@@ -261,7 +267,7 @@ namespace Swing.ELRIVIO
             // Fades the current symbol out over 0.2 s, swaps the sprite at 0.8 s, then fades the
             // new one in from 1.2 s to 1.4 s. An unknown symbol throws when the swap runs.
             this.Process<bool>(0.2f, 0, (i, j) => symbolRenderer.color = Color.Lerp(Color.clear, Color.white, 1 - i));
-            this.Schedule(() => symbolRenderer.sprite = symbolFinder[symbol], 0.8f);
+            this.Schedule(() => symbolRenderer.sprite = symbolFinder[symbol.ToLower()], 0.8f);
             this.Process<bool>(0.2f, 1.2f, (i, j) => symbolRenderer.color = Color.Lerp(Color.clear, Color.white, i));
         }
 
