@@ -51,6 +51,7 @@ namespace Swing.ELRIVIO
         public void SetInvisible()
         {
             isVisible = false;
+            if (appearCoroutine != null) StopCoroutine(appearCoroutine);
             transform.localScale = Vector3.zero;
         }
     }

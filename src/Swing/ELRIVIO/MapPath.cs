@@ -33,7 +33,7 @@ namespace Swing.ELRIVIO
 
 			// The first marker's phase comes from the start position, so markers stay spaced alike
 			// across rebuilds. A zero spacing gives NaN, and then no markers are made.
-			float p = (start.x + start.y) % spacing;
+			float p = ((start.x + start.y) % spacing + spacing) % spacing;
 			
 			while(p < buildPathDist) {
 				SpriteRenderer temp = Instantiate(pointPrefab, map.MapToWorldCoordinates(start + dir * p), Quaternion.identity);

@@ -144,20 +144,20 @@ namespace Swing.ELRIVIO
 				resultTile = extremity;
 				//inverts depending on which side is present
 
-				if (sides[0] == 1) //bottom has the side
+				if (sides[0] > 0) //bottom has the side
 				{
 					invertY = true;
 				}
-				else if (sides[1] == 1) //top has the side
+				else if (sides[1] > 0) //top has the side
 				{
 					invertY = true;
 					invertX = true;
 				}
-				else if (sides[2] == 1) //left has the side
+				else if (sides[2] > 0) //left has the side
 				{
 					invertX = true;
 				}
-				else if (sides[3] == 1) //right has the side
+				else if (sides[3] > 0) //right has the side
 				{
 					//no inversion
 				}

@@ -110,6 +110,7 @@ namespace Swing.ELRIVIO
                 // The stopped flag makes this arrival branch run once, until a new target restarts
                 // movement.
                 stopped = true;
+                soonArriving = false;
 
                 mapPosition = target;
                 mapTarget   = mapPosition;

@@ -26,6 +26,7 @@ namespace Swing.ELRIVIO
         
             if (immediate)
             {
+                if (openingCoroutine != null) StopCoroutine(openingCoroutine);
                 transform.localEulerAngles = Vector3.right * openAngle;
             }
             else
@@ -57,6 +58,7 @@ namespace Swing.ELRIVIO
         
             if (immediate)
             {
+                if (openingCoroutine != null) StopCoroutine(openingCoroutine);
                 transform.localEulerAngles = Vector3.right * closedAngle;
             }
             else
