@@ -116,6 +116,21 @@ namespace Tests
             s.Do("wait 2");
             Assert.Contains("The wind drops.", s.host.Look());
         }
+
+        /// <summary>The stand-in lays nothing out, so the panel's growth past 1.5 screens is set by hand.</summary>
+        [Fact]
+        public void APassWhoseOwnFirstBoxIsDroppedForHeightStillShowsItsText()
+        {
+            Session s = Started();
+            NarrativePanel panel = s.game.manager.narrativePanel;
+            panel.CleanNarrativePanel();
+            panel.OnRefreshView();
+            panel.AddContentViewCreation("A long night.");
+            panel.AddContentViewCreation("The wind drops.", null, true);
+            panel.narrativePanel.sizeDelta += new Vector2(0f, 4000f);
+            panel.OnDisplayedAllText(out float _);
+            Assert.Contains("The wind drops.", s.Do("wait 1"));
+        }
     }
 
     /// <summary>InkParser's rules for tags and special lines.</summary>

@@ -283,11 +283,12 @@ namespace Swing.ELRIVIO
             newContentHeight -= enlargingTextContentsSize;
 
             // Once the panel is taller than 1.5 screen heights, the oldest box is destroyed. Only
-            // one box is removed per call.
+            // one box is removed per call; if it was new in this pass, it no longer counts as new.
             if (newContentHeight > 0f && narrativePanel.rect.yMax > ((float)Screen.height) * 1.5f)
             {
                 TextBox tb = textBoxes[0];
                 textBoxes.Remove(tb);
+                newTextBoxesCount = Mathf.Min(newTextBoxesCount, textBoxes.Count);
                 Destroy(tb.gameObject);
             }
 
