@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Swing.ELRIVIO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -116,6 +117,20 @@ namespace Tests
             Assert.Equal(odd.ToLower(), UniqueObject<DataElement>.FindById<Item>((int)Var(s, "CHOICE_OBJECT")).GetItemAttributeFromPath("name"));
             Assert.Contains("This is not food!", s.Do("click", "wait 2"));
             Assert.Equal(1f, s.game.manager.storyteller.Consistency);
+        }
+
+        /// <summary>Both presses come before the blink ends, quicker than the Player's press, which lets the scene settle.</summary>
+        [Fact]
+        public void AnItemClickedTwiceDuringItsBlinkIsGivenOnce()
+        {
+            Session s = Tour();
+            s.Choose("Give Ada something to eat");
+            Button bread = s.game.manager.choicePanel.GetComponentsInChildren<ObjectButton>().First(b => b.name == "Bread").button;
+            Debug.lines.Clear();
+            bread.Press();
+            bread.Press();
+            Assert.Single(Regex.Matches(s.Do("wait 2", "click", "wait 2"), "You hand Ada the bread."));
+            Assert.DoesNotContain(Debug.lines, l => l.StartsWith("Exception"));
         }
 
         [Fact]

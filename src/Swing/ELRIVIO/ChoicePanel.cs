@@ -73,6 +73,7 @@ public class ChoicePanel : MonoBehaviour
     {
         currentChoices.Clear();
         currentChoicesCanvasGroups.Clear();
+        inventoryInsertIsShown = false;
 
         // Clearing the queue as well as stopping the coroutine keeps unbuilt choices from
         // appearing later.
@@ -250,8 +251,9 @@ public class ChoicePanel : MonoBehaviour
             choice.onClick.AddListener(() => { 
                 SpecificObjectSFX(obj);
                 // The picked item blinks first, then the panel fades out before the callback
-                // receives the item.
-                StartCoroutine(BlinkThenValidateChoice(choice.image, () => ValidateInventoryChoice(obj, _choiceCallback))); });
+                // receives the item. Disabling the button blocks a second click meanwhile.
+                StartCoroutine(BlinkThenValidateChoice(choice.image, () => ValidateInventoryChoice(obj, _choiceCallback)));
+                choice.enabled = false; });
         }
 
         inventoryInsert.Init();
