@@ -2,6 +2,7 @@ using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Swing.ELRIVIO;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -61,6 +62,17 @@ namespace Tests
             Assert.Equal("axe,banana,bread,cat,lamp,lamp,rope", Inventory(s, "merchant"));
             Assert.Contains("A pleasure doing business.", after);
             Assert.Contains("button: Trade with the merchant", after);
+        }
+
+        [Fact]
+        public void ACellOfABoardHiddenAndShownAgainIsSelectedByOneClick()
+        {
+            Session s = Camp();
+            Board(s);
+            Dealboard board = Object.FindObjectsOfType<Dealboard>().Single();
+            board.gameObject.SetActive(false);
+            board.gameObject.SetActive(true);
+            Assert.Contains("(2) button: Banana 3 [selected]", s.Do("press 2"));
         }
 
         [Fact]

@@ -40,11 +40,13 @@ namespace Swing.ELRIVIO
 
 
         /// <summary>
-        /// The listener is added on every enable, so disabling and re-enabling the cell without
-        /// removing it would make one click call Toggle more than once.
+        /// The listener is added on the first enable only, so disabling and re-enabling the cell
+        /// keeps one click to one Toggle.
         /// </summary>
         private void OnEnable()
         {
+            if (button != null)
+                return;
             button = GetComponent<Button>();
             button.onClick.AddListener(Toggle);
         }
