@@ -93,6 +93,26 @@ namespace Tests
             Assert.Equal(2, Pick(s, "button: well").Split("The shaft is dry.").Length - 1);
         }
 
+        /// <summary>"the" stands alone three times in the fire's text, and inside "others".</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ALinkWrapsOnlyItsWholeWord(bool _grab)
+        {
+            Session s = Tour();
+            TextWithEvents text = s.game.manager.narrativePanel.LastTextInstance;
+            if (_grab)
+            {
+                s.game.manager.runePanel.NewGrabPicto("fire", "the", () => { });
+            }
+            else
+            {
+                s.game.manager.choicePanel.NewInlineChoice("the", () => { });
+            }
+            Assert.StartsWith("The others sit", text.rawText);
+            Assert.Equal(3, Regex.Matches(text.rawText, "<a href=the>").Count);
+        }
+
         [Fact]
         public void ItemChoiceListsTheMatchesWithAnInappropriateOneAndSetsTheChoiceVariables()
         {

@@ -824,9 +824,10 @@ namespace Swing.ELRIVIO
             // The current text is saved so OnRefreshView can restore it without the link markup
             // once the choice is gone.
             lastTextInstance.soberText = lastTextInstance.text;
-            // Every occurrence of the link text in rawText is wrapped. The button's name doubles
-            // as the href, so the markup and the button stay tied together.
-            string newText = lastTextInstance.rawText.Replace(text, prefix + "<color=#ffffffff><a href=" + tb.name + ">" + text + "</a></color>" + suffix);
+            // Every whole-word occurrence of the link text in rawText, outside tags and earlier
+            // links, is wrapped. The button's name doubles as the href, so the markup and the
+            // button stay tied together.
+            string newText = Regex.Replace(lastTextInstance.rawText, @"(?<!\w)" + Regex.Escape(text) + @"(?!\w)(?![^<]*(>|</a>))", m => prefix + "<color=#ffffffff><a href=" + tb.name + ">" + text + "</a></color>" + suffix);
             lastTextInstance.rawText = newText;
 
             tb.transform.SetParent(lastTextInstance.transform, false);
