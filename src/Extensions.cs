@@ -10,6 +10,10 @@ public static class Extensions
     /// </summary>
     public static Dictionary<string, Coroutine> processes = new Dictionary<string, Coroutine>();
     /// <summary>
+    /// Maps a lock name to the behaviour that started its coroutine, the only one that can stop it.
+    /// </summary>
+    static Dictionary<string, MonoBehaviour> processOwners = new Dictionary<string, MonoBehaviour>();
+    /// <summary>
     /// Starting a routine under a lock name first stops whatever routine last claimed that name, so
     /// only one runs per name across every caller.
     /// </summary>
@@ -19,10 +23,10 @@ public static class Extensions
         if (processes.ContainsKey(lockName))
         {
             // A stored entry can be null, so stopping is skipped then, but the key is still
-            // removed.
-            if (processes[lockName] != null)
+            // removed. A destroyed owner has already stopped its coroutines.
+            if (processes[lockName] != null && processOwners[lockName] != null)
             {
-                script.StopCoroutine(processes[lockName]);
+                processOwners[lockName].StopCoroutine(processes[lockName]);
             }
 
             // Removing first keeps the later Add from throwing on a duplicate key.
@@ -32,6 +36,7 @@ public static class Extensions
         Coroutine coro = script.Process(duration, delay, step, curve, args);
 
         processes.Add(lockName, coro);
+        processOwners[lockName] = script;
 
         return coro;
     }
