@@ -83,6 +83,7 @@ public class TextWithEvents : Text
 		sb.Length = 0;
 		sb.EnsureCapacity(strToParse.Length);
 		charsIdForClass.Clear();
+		areaForClass.Clear();
 		foreach (string str in splittedStr)
 		{
 			if (i + 2 < splittedStr.Length && splittedStr[i + 2] == "</a>")
@@ -163,9 +164,9 @@ public class TextWithEvents : Text
 																		gen.verts[(gen.lines[z + 1].startCharIdx - 1) * 4 + 1].position.x - gen.verts[iarr[0] * 4].position.x,
 																		gen.lines[z].height));
 							}
-							else if (iarr[1] > gen.lines[z].startCharIdx && iarr[1] < gen.lines[z + 1].startCharIdx)
+							else if (iarr[1] >= gen.lines[z].startCharIdx && iarr[1] < gen.lines[z + 1].startCharIdx)
 							{
-								areaForClass[kp.Key][i].Add(new Rect(	gen.verts[iarr[1] * 4].position.x,
+								areaForClass[kp.Key][i].Add(new Rect(	gen.verts[gen.lines[z].startCharIdx * 4].position.x,
 						                                      			gen.verts[iarr[1] * 4 + 3].position.y,
 						                                      			gen.verts[iarr[1] * 4 + 1].position.x - gen.verts[gen.lines[z].startCharIdx * 4].position.x,
 						                                      			gen.lines[z].height));
