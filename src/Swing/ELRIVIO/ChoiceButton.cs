@@ -73,7 +73,9 @@ namespace Swing.ELRIVIO
                 text.materialForRendering.SetFloat("_CrossFadeOffset", t * (text.text.Length + 5));
             });
             yield return reveal;
-            // After the reveal, the shared fixed material replaces the per-button copy.
+            // After the reveal, the shared fixed material replaces the per-button copy, which
+            // is destroyed.
+            Destroy(text.material);
             text.material = fixedMaterial;
         }
 

@@ -107,7 +107,7 @@ namespace Swing.ELRIVIO
             myArrowRight.onClick.AddListener(() => ColumnShift(true, 1));
 
             // The debug path builds both inventories from templates and opens a deal with no
-            // seller and no callbacks, so the exit button would call a null action.
+            // seller and no callbacks, so the exit button calls nothing.
             if (debug)
             {
                 ReferenceLibrary library = ReferenceLibrary.Instance();
@@ -147,7 +147,7 @@ namespace Swing.ELRIVIO
 
             // A new listener is added on each call without clearing earlier ones, so calling
             // InitDeal again on the same board runs every earlier fail callback on exit.
-            exit.onClick.AddListener(() => { _failCallback(); });
+            exit.onClick.AddListener(() => { _failCallback?.Invoke(); });
 
             // Offsets are added to whatever totals the board already holds, so reusing a board
             // carries the previous values over.
@@ -220,11 +220,15 @@ namespace Swing.ELRIVIO
         {
             bool success = false;
 
+            // A limit of zero takes no item on that side.
+            if ((_dealItem.Mine ? maxBuy : maxSell) == 0)
+                return success;
+
             if (_dealItem.Mine)
             {
                 // A negative limit means no limit. When full, the oldest selection is dropped
                 // through its own Toggle, which calls UnselectItem and removes it from the list,
-                // so the loop ends; a limit of zero would loop forever on an empty list.
+                // so the loop ends.
                 if (maxBuy >= 0 && meToHim.Count + 1 > maxBuy)
                     while (meToHim.Count + 1 > maxBuy)
                     {

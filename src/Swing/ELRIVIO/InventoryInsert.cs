@@ -50,8 +50,9 @@ namespace Swing.ELRIVIO
 
         public void Init()
         {
-            // One shift step per eight objects, so 7 objects give 0 steps and 17 give 2.
-            maxColumnShift = Mathf.FloorToInt(objectCount / 8f);
+            // One shift step per eight objects past the first eight, so 8 objects give 0 steps
+            // and 17 give 2.
+            maxColumnShift = Mathf.Max(0, objectCount - 1) / 8;
             scroll.horizontalNormalizedPosition = 0;
             UpdateArrowButtons();
 

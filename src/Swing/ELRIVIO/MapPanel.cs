@@ -62,10 +62,10 @@ namespace Swing.ELRIVIO
 		
 		public void OnTimeOfDayChanged(float t) {
 			t    = Mathf.Floor(t);
-			// Turns a 24-hour value into 12-hour form: 13 gives "1 PM" and 12 gives "12 AM".
-			// Because C# % keeps the sign, 0 gives "0 AM".
-			var text = ((t - 1)%12 + 1).ToString("#0");
-			text += t <= 12? " AM" : " PM";
+			// Turns a 24-hour value into 12-hour form: 13 gives "1 PM", 12 gives "12 PM" and
+			// 0 or 24 gives "12 AM".
+			var text = ((t + 11)%12 + 1).ToString("#0");
+			text += t%24 < 12? " AM" : " PM";
 			timeOfDay.text = text;
 		}
 

@@ -30,10 +30,11 @@ namespace Swing.ELRIVIO
             rectTransform = GetComponent<RectTransform>();
             img = transform.GetChild(0).GetComponent<Image>();
 
-            // An unknown symbol is logged, but the lookup below still runs on it.
+            // An unknown symbol is logged and leaves the picto without a rune.
             if (!Rune.finder.ContainsKey(s.ToLower()))
             {
                 Debug.LogError("Couldn't find " + s);
+                return;
             }
                 
 
