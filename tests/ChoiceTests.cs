@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Swing.ELRIVIO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -92,6 +93,26 @@ namespace Tests
             Assert.Equal(2, Pick(s, "button: well").Split("The shaft is dry.").Length - 1);
         }
 
+        /// <summary>"the" stands alone three times in the fire's text, and inside "others".</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ALinkWrapsOnlyItsWholeWord(bool _grab)
+        {
+            Session s = Tour();
+            TextWithEvents text = s.game.manager.narrativePanel.LastTextInstance;
+            if (_grab)
+            {
+                s.game.manager.runePanel.NewGrabPicto("fire", "the", () => { });
+            }
+            else
+            {
+                s.game.manager.choicePanel.NewInlineChoice("the", () => { });
+            }
+            Assert.StartsWith("The others sit", text.rawText);
+            Assert.Equal(3, Regex.Matches(text.rawText, "<a href=the>").Count);
+        }
+
         [Fact]
         public void ItemChoiceListsTheMatchesWithAnInappropriateOneAndSetsTheChoiceVariables()
         {
@@ -116,6 +137,20 @@ namespace Tests
             Assert.Equal(odd.ToLower(), UniqueObject<DataElement>.FindById<Item>((int)Var(s, "CHOICE_OBJECT")).GetItemAttributeFromPath("name"));
             Assert.Contains("This is not food!", s.Do("click", "wait 2"));
             Assert.Equal(1f, s.game.manager.storyteller.Consistency);
+        }
+
+        /// <summary>Both presses come before the blink ends, quicker than the Player's press, which lets the scene settle.</summary>
+        [Fact]
+        public void AnItemClickedTwiceDuringItsBlinkIsGivenOnce()
+        {
+            Session s = Tour();
+            s.Choose("Give Ada something to eat");
+            Button bread = s.game.manager.choicePanel.GetComponentsInChildren<ObjectButton>().First(b => b.name == "Bread").button;
+            Debug.lines.Clear();
+            bread.Press();
+            bread.Press();
+            Assert.Single(Regex.Matches(s.Do("wait 2", "click", "wait 2"), "You hand Ada the bread."));
+            Assert.DoesNotContain(Debug.lines, l => l.StartsWith("Exception"));
         }
 
         [Fact]
