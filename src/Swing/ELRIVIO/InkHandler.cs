@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Ink.Runtime;
 using UnityEngine.UI;
@@ -976,13 +977,13 @@ namespace Swing.ELRIVIO
         }
 
         /// <summary>
-        /// Every occurrence of text in the paragraph is wrapped, and the href equals the text. Two
-        /// links with the same text share markup.
+        /// Every whole-word occurrence of text in the paragraph, outside tags and earlier links, is
+        /// wrapped, and the href equals the text. Two links with the same text share markup.
         /// </summary>
         TextButton CreateLink(string text, TextButton prefab, string prefix="", string suffix="") {
             var button = GameObject.Instantiate(prefab);
             button.name = text;
-            var s = lastTextInstance.rawText.Replace(text, prefix + "<color=#ffffffff><a href=" + button.name + ">" + text + "</a></color>" + suffix);
+            var s = Regex.Replace(lastTextInstance.rawText, @"(?<!\w)" + Regex.Escape(text) + @"(?!\w)(?![^<]*(>|</a>))", m => prefix + "<color=#ffffffff><a href=" + button.name + ">" + text + "</a></color>" + suffix);
             
             lastTextInstance.rawText = s;
             button.transform.SetParent(lastTextInstance.transform, false);
