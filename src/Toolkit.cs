@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Swing.Tools;
 
@@ -266,6 +267,19 @@ public static class Toolkit
     public static float Damp(float _current, float _target, float _smoothing, float _deltaTime)
     {
         return Mathf.Lerp(_current, _target, 1f - Mathf.Pow(1f - _smoothing, _deltaTime));
+    }
+
+    #endregion
+
+    #region Text
+
+    /// <summary>
+    /// Replaces each whole-word occurrence of _word in _text that stands outside a tag and outside
+    /// an earlier link.
+    /// </summary>
+    public static string ReplaceWholeWord(string _text, string _word, string _replacement)
+    {
+        return Regex.Replace(_text, @"(?<!\w)" + Regex.Escape(_word) + @"(?!\w)(?![^<]*(>|</a>))", m => _replacement);
     }
 
     #endregion

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Ink.Runtime;
 using UnityEngine.UI;
@@ -983,7 +982,7 @@ namespace Swing.ELRIVIO
         TextButton CreateLink(string text, TextButton prefab, string prefix="", string suffix="") {
             var button = GameObject.Instantiate(prefab);
             button.name = text;
-            var s = Regex.Replace(lastTextInstance.rawText, @"(?<!\w)" + Regex.Escape(text) + @"(?!\w)(?![^<]*(>|</a>))", m => prefix + "<color=#ffffffff><a href=" + button.name + ">" + text + "</a></color>" + suffix);
+            var s = Toolkit.ReplaceWholeWord(lastTextInstance.rawText, text, prefix + "<color=#ffffffff><a href=" + button.name + ">" + text + "</a></color>" + suffix);
             
             lastTextInstance.rawText = s;
             button.transform.SetParent(lastTextInstance.transform, false);

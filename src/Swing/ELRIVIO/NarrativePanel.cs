@@ -827,7 +827,7 @@ namespace Swing.ELRIVIO
             // Every whole-word occurrence of the link text in rawText, outside tags and earlier
             // links, is wrapped. The button's name doubles as the href, so the markup and the
             // button stay tied together.
-            string newText = Regex.Replace(lastTextInstance.rawText, @"(?<!\w)" + Regex.Escape(text) + @"(?!\w)(?![^<]*(>|</a>))", m => prefix + "<color=#ffffffff><a href=" + tb.name + ">" + text + "</a></color>" + suffix);
+            string newText = Toolkit.ReplaceWholeWord(lastTextInstance.rawText, text, prefix + "<color=#ffffffff><a href=" + tb.name + ">" + text + "</a></color>" + suffix);
             lastTextInstance.rawText = newText;
 
             tb.transform.SetParent(lastTextInstance.transform, false);

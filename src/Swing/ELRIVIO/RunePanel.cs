@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 
 namespace Swing.ELRIVIO
 {
@@ -425,7 +424,7 @@ namespace Swing.ELRIVIO
 
             // Every whole-word occurrence outside tags and earlier links is wrapped, and the href
             // uses the link's name so the link table can match it.
-            string newTextstring = Regex.Replace(narrativePanel.LastTextInstance.rawText, @"(?<!\w)" + Regex.Escape(text) + @"(?!\w)(?![^<]*(>|</a>))", m => prefix + "<color=#ffffffff>" + "<a href=" + link.name + ">" + text + "</a></color>" + suffix);
+            string newTextstring = Toolkit.ReplaceWholeWord(narrativePanel.LastTextInstance.rawText, text, prefix + "<color=#ffffffff>" + "<a href=" + link.name + ">" + text + "</a></color>" + suffix);
 
             // soberText keeps the text from before this link; with several links it holds the text
             // before the last one.
