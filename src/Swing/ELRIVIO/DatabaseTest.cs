@@ -36,10 +36,10 @@ namespace Swing.ELRIVIO
                 inventory.AddInstance(item);                
             }
 
-            int nm;
-            int iq = Queries.NewQuery(inventory, "wooden", out nm);
+            int count;
+            int queryId = Queries.NewQuery(inventory, "wooden", out count);
 
-            Debug.Log(nm);
+            Debug.Log(count);
         }
     }
 }
