@@ -47,9 +47,9 @@ namespace Swing.ELRIVIO
 			var queryB = FindById<QueryResult<AttributeDatabase>>(_queryB);
 			var listA = queryA.GetContent();
 			var listB = queryB.GetContent();
-			List<AttributeDatabase> l1 = (listA != null) ? listA.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase) : new List<AttributeDatabase>(),
-									l2 = (listB != null) ? listB.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase) : new List<AttributeDatabase>();
-			var finalList = l1.Union(l2).ToList();
+			List<AttributeDatabase> resultsA = (listA != null) ? listA.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase) : new List<AttributeDatabase>(),
+									resultsB = (listB != null) ? listB.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase) : new List<AttributeDatabase>();
+			var finalList = resultsA.Union(resultsB).ToList();
 			_queryCount = finalList.Count;
 			return global.AddNewQueryResult(finalList);
 		}
@@ -63,9 +63,9 @@ namespace Swing.ELRIVIO
 			var queryB = FindById<QueryResult<AttributeDatabase>>(_queryB);
 			var listA = queryA.GetContent();
 			var listB = queryB.GetContent();
-			List<AttributeDatabase> l1 = (listA != null) ? listA.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase) : new List<AttributeDatabase>(),
-			l2 = (listB != null) ? listB.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase) : new List<AttributeDatabase>();
-			var finalList = l1.Except(l2).ToList();
+			List<AttributeDatabase> resultsA = (listA != null) ? listA.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase) : new List<AttributeDatabase>(),
+			resultsB = (listB != null) ? listB.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase) : new List<AttributeDatabase>();
+			var finalList = resultsA.Except(resultsB).ToList();
 			_queryCount = finalList.Count;
 			return global.AddNewQueryResult(finalList);
 		}
@@ -115,48 +115,48 @@ namespace Swing.ELRIVIO
 				{
 					var query = FindById<QueryResult<AttributeDatabase>>(int.Parse((string)r.value));
 					var queryResults = query.GetContent();
-					var _c = new List<AttributeDatabase>();
+					var matches = new List<AttributeDatabase>();
 					if (queryResults != null)
 					{
-						_c = queryResults.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase);
+						matches = queryResults.ConvertAll<AttributeDatabase>(a => a as AttributeDatabase);
 					}
 					if (results == null)
 					{
-						results = _c;
+						results = matches;
 					}
 					else
 					{
 						// Every request after the first narrows the set, so the requests are ANDed
 						// together whatever their order.
-						results = results.Intersect(_c).ToList();
+						results = results.Intersect(matches).ToList();
 					}
 				}
 				// id
 				else if (r.path == ID_TAG)
 				{
-					var _c = new List<AttributeDatabase>();
+					var matches = new List<AttributeDatabase>();
 					var attDB = FindById<AttributeDatabase>(int.Parse((string)r.value));
-					if (attDB != null) _c.Add(attDB);
+					if (attDB != null) matches.Add(attDB);
 					if (results == null)
 					{
-						results = new List<AttributeDatabase>(_c);
+						results = new List<AttributeDatabase>(matches);
 					}
 					else
 					{
-						results = results.Intersect(_c).ToList();
+						results = results.Intersect(matches).ToList();
 					}
 				}
 				// single request
 				else
 				{
-					var _c = QueryAttribute(_location, r.value, r.path, r.comparator);
+					var matches = QueryAttribute(_location, r.value, r.path, r.comparator);
 					if (results == null)
 					{
-						results = _c;
+						results = matches;
 					}
 					else
 					{
-						results = results.Intersect(_c).ToList();
+						results = results.Intersect(matches).ToList();
 					}
 				}
 
