@@ -359,7 +359,7 @@ namespace Swing.ELRIVIO
 
 			public static List<Request> ParseRequestsFromString (string _request)
 			{
-				string[] splittedReq = _request.Split('&');;
+				string[] splittedReq = _request.Split('&');
 				List<Request> requests = new List<Request>(splittedReq.Length);
 				string comp = null;
 
