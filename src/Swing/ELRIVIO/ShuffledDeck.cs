@@ -17,10 +17,10 @@ namespace Swing.ELRIVIO
 		{
 			// Child entries use -1 for cooldown and obsolescence, and child decks are built
 			// recursively.
-			foreach (QuestBuilder question in builder.Quests)
+			foreach (QuestBuilder questBuilder in builder.Quests)
 			{
-				Quest _quest = new Quest(question);
-				AddEntryPoint(new Token(_quest, turn, question.weight, -1, -1, -1, -1, 0, false));
+				Quest _quest = new Quest(questBuilder);
+				AddEntryPoint(new Token(_quest, turn, questBuilder.weight, -1, -1, -1, -1, 0, false));
 			}
 			foreach (ShuffledDeckBuilder shuffled in builder.ShuffledDecks)
 			{

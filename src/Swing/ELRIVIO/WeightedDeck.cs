@@ -13,10 +13,10 @@ namespace Swing.ELRIVIO
 
 		public WeightedDeck (WeightedDeckBuilder builder)
 		{
-			foreach (QuestBuilder question in builder.Quests)
+			foreach (QuestBuilder questBuilder in builder.Quests)
 			{
-				Quest _quest = new Quest(question);
-				AddEntryPoint(new Token(_quest, turn, question.weight, -1, -1, -1, -1, 0, false));
+				Quest _quest = new Quest(questBuilder);
+				AddEntryPoint(new Token(_quest, turn, questBuilder.weight, -1, -1, -1, -1, 0, false));
 			}
 			foreach (ShuffledDeckBuilder shuffled in builder.ShuffledDecks)
 			{
