@@ -183,8 +183,7 @@ namespace Swing.ELRIVIO
 			{
 				if (splittedPath[i] == "name") splittedPath[i] = "label";
 			}
-			DataElement element = GetDataElementFromPath(splittedPath, 0);
-			return element;
+			return GetDataElementFromPath(splittedPath, 0);
 		}
 
 		private bool TryGetDataElementFromPath (string[] _splittedPath, int _recursionLvl, out DataElement _value)

@@ -101,10 +101,8 @@ namespace Swing.ELRIVIO
 
     protected object GetValue(int _id)
     {
-      var _data = GetData(_id);
-
       // Throws when the id is absent, because GetData then returns null.
-      return _data.value;
+      return GetData(_id).value;
     }
     
     protected int GetCount()

@@ -47,8 +47,7 @@ namespace Swing.ELRIVIO
     /// </summary>
     public int AddInstance(DataElement _data)
     {
-      var id = AddInternal(_data);
-      return id;
+      return AddInternal(_data);
     }
 
     public bool RemoveInstance(DataElement _data)

@@ -99,8 +99,7 @@ namespace Swing.ELRIVIO
 
         public string GetLog(string prefix = "")
         {
-            string str = prefix + Name() + "\n";
-            return str;
+            return prefix + Name() + "\n";
         }
     }
 }

@@ -37,8 +37,7 @@ namespace Swing.ELRIVIO
 		{
 			// Token weights set the odds; an empty or all-zero weighted draw depends on
 			// Toolkit.WeightedRandom.
-			Token result = Toolkit.WeightedRandom(tokens, a => a.Weight(), Toolkit.GetRandomIterator());
-			return result;
+			return Toolkit.WeightedRandom(tokens, a => a.Weight(), Toolkit.GetRandomIterator());
 		}
 	}
 }
