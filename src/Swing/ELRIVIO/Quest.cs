@@ -33,9 +33,9 @@ namespace Swing.ELRIVIO
         bool disabled = false;
         Quest sourceQuest = null;
 
-        public Quest(QuestBuilder _map)
+        public Quest(QuestBuilder _builder)
         {
-            builder = _map;
+            builder = _builder;
             name = builder.name;
             path = new Path(builder.path);
             duration = builder.duration;
