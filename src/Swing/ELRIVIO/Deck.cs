@@ -128,17 +128,17 @@ namespace Swing.ELRIVIO
 				}
 				else
 				{
-					Token o = inactive as Token;
-					if (inactive.ActivationTurn <= turn && !tokens.Contains(o))
+					Token token = inactive as Token;
+					if (inactive.ActivationTurn <= turn && !tokens.Contains(token))
 					{
 						// The integer Range excludes its upper bound, so a token is never placed
 						// last; into an empty list it goes at index 0.
-						tokens.Insert(UnityEngine.Random.Range(0, tokens.Count), o);
+						tokens.Insert(UnityEngine.Random.Range(0, tokens.Count), token);
 					}
-					if (o.ObsoleteTurn <= turn && o.obsolescence >= 0)
+					if (token.ObsoleteTurn <= turn && token.obsolescence >= 0)
 					{
-						toDel.Add(o);
-						tokens.Remove(o);
+						toDel.Add(token);
+						tokens.Remove(token);
 					}
 				}
 			}
