@@ -289,7 +289,7 @@ namespace Swing.ELRIVIO
 		#region internal methods
 
 		protected override int AddInternal (DataElement data) {
-			int value = base.AddInternal(data);
+			int result = base.AddInternal(data);
 			if (finder == null) finder = new Dictionary<string, DataElement>();
 			DataElement other;
 			// Names must be unique: a duplicate is still added by the base call but can't be
@@ -302,7 +302,7 @@ namespace Swing.ELRIVIO
 			{
 				finder.Add(data.name, data);
 			}
-			return value;
+			return result;
 		}
 
 		#endregion
