@@ -86,10 +86,10 @@ namespace Swing.ELRIVIO
             finder = new Dictionary<string, List<DataElement>>();
         }
 
-      var instance = GetInstances(_data.name);
-      if (instance != null)
+      var instances = GetInstances(_data.name);
+      if (instances != null)
       {
-        instance.Add(_data);
+        instances.Add(_data);
       }
       else
       {
