@@ -147,8 +147,8 @@ namespace Swing.ELRIVIO
 
         public Background GetBackground(string _key)
         {
-            if (backgroundFinder.TryGetValue(_key, out ScriptableObject f))
-                return f as Background;
+            if (backgroundFinder.TryGetValue(_key, out ScriptableObject asset))
+                return asset as Background;
 
             // A missing background key logs and returns null; a found asset that is not a
             // Background also yields null through the cast.
