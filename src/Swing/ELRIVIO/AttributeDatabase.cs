@@ -25,7 +25,7 @@ namespace Swing.ELRIVIO
 				var database = publicElement as AttributeDatabase;
 				if (database != null)
 				{
-					return (database).GetValueFromPath(_path);
+					return database.GetValueFromPath(_path);
 				}
 				else
 				{
@@ -75,7 +75,7 @@ namespace Swing.ELRIVIO
 				var database = publicElement as AttributeDatabase;
 				if (database != null)
 				{
-					var element = (database).GetElementFromPath(_path);
+					var element = database.GetElementFromPath(_path);
 					if (element == null)
 					{
 						return "ERROR_NOT_FOUND";
@@ -115,7 +115,7 @@ namespace Swing.ELRIVIO
 					{
 						_path = _path.Substring(0, dotIndex);
 					}
-					var element = (database).GetElementFromPath(_path);
+					var element = database.GetElementFromPath(_path);
 					if (element == null)
 					{
 						return "ERROR_NOT_FOUND";
