@@ -19,15 +19,15 @@ namespace Swing.ELRIVIO
         /// <summary>
         /// Constructor.
         /// </summary>
-        /// <param name="_e">EntryPoint data.</param>
+        /// <param name="_data">EntryPoint data.</param>
         /// <param name="_turn">Emission turn.</param>
         /// <param name="_minCooldown">Minimum cooldown : how many turns before becoming triable if no obsolescence flag.</param>
         /// <param name="_maxCooldown">Maximum cooldown.</param>
         /// <param name="_minObso">Minimum Obsolescence flag : at the end, encounter is deleted.</param>
         /// <param name="_maxObso">Maximum Obsolescence flag.</param>
-        public Ticket(EntryPointData _e, int _turn, int _minCooldown = 3, int _maxCooldown = 10, int _minObso = -1, int _maxObso = -1, int _prio = 1, int _delayPrio = 1, bool _oneTime = false)
+        public Ticket(EntryPointData _data, int _turn, int _minCooldown = 3, int _maxCooldown = 10, int _minObso = -1, int _maxObso = -1, int _prio = 1, int _delayPrio = 1, bool _oneTime = false)
         {
-            data = _e;
+            data = _data;
             creationTurn = _turn;
             minCooldown = _minCooldown;
             maxCooldown = _maxCooldown;

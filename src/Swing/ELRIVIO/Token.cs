@@ -14,9 +14,9 @@ namespace Swing.ELRIVIO
         public float delayWeight = 0;
         public float overtimeWeight = 100;
 
-        public Token(EntryPointData _e, int _turn, float _weight, int _minCooldown = 3, int _maxCooldown = 10, int _minObso = -1, int _maxObso = -1, float _delayWeight = 0, bool _oneTime = false)
+        public Token(EntryPointData _data, int _turn, float _weight, int _minCooldown = 3, int _maxCooldown = 10, int _minObso = -1, int _maxObso = -1, float _delayWeight = 0, bool _oneTime = false)
         {
-            data = _e;
+            data = _data;
 
             creationTurn = _turn;
 
