@@ -38,10 +38,10 @@ namespace Swing.ELRIVIO
                 return 0;
 
             // Grows by delayWeight per turn after activation, e.g. 0.5 three turns late gives 2.5.
-            float delayMultiplier = 1 + delayWeight * Mathf.Max(turn - (ActivationTurn), 0);
+            float delayMultiplier = 1 + delayWeight * Mathf.Max(turn - ActivationTurn, 0);
             // Only applies when obsolescence is set; 100 per overdue turn makes an overdue token
             // dominate.
-            float obsolescenceMultiplier = obsolescence > -1 ? 1 + overtimeWeight * Mathf.Max(turn - (ObsoleteTurn), 0) : 1;
+            float obsolescenceMultiplier = obsolescence > -1 ? 1 + overtimeWeight * Mathf.Max(turn - ObsoleteTurn, 0) : 1;
 
             return weight * delayMultiplier * obsolescenceMultiplier;
         }
