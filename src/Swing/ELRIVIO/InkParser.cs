@@ -195,20 +195,20 @@ namespace Swing.ELRIVIO
                     case TAG_MUSIC:
                         // The music form is "path|off[,noloop][,volume]". "off" leaves path null,
                         // which presumably stops the music.
-                        var arg2 = tagSplit[1].Split(',');
+                        var musicArguments = tagSplit[1].Split(',');
 
                         string path = null;
                         bool loop = true;
                         float volume = 0.1f;
 
-                        if (arg2[0] != TAG_MUSIC_OFF)
+                        if (musicArguments[0] != TAG_MUSIC_OFF)
                         {
-                            path = arg2[0];
+                            path = musicArguments[0];
                         }
                         // Every argument, including the path and "noloop", goes through TryParse.
                         // A failed parse leaves volume as it was, so "music:a,0.5,noloop" and
                         // "music:a,noloop,0.5" both end with 0.5.
-                        foreach (var a in arg2)
+                        foreach (var a in musicArguments)
                         {
                             if (a == TAG_MUSIC_NOLOOP)
                             {
@@ -440,8 +440,7 @@ namespace Swing.ELRIVIO
             // The form is "name[,multiplier]", and the multiplier defaults to 1. For example,
             // "gold,1.5" gives ("gold", 1.5), under every culture.
             var multi = split.Length > 1 ? float.Parse(split[1], CultureInfo.InvariantCulture) : 1;
-            var modifier = new DealModifier(split[0], multi);
-            return modifier;
+            return new DealModifier(split[0], multi);
         }
 
         #endregion
@@ -568,8 +567,8 @@ namespace Swing.ELRIVIO
                 switch (content[0])
                 {
                     case "not":
-                        var charChoix = _characterAliases.GetCharacter(content[1].Trim());
-                        result.Remove(charChoix);
+                        var excludedCharacter = _characterAliases.GetCharacter(content[1].Trim());
+                        result.Remove(excludedCharacter);
                         break;
                     case "notlast":
                         // This removes up to N entries from the start of LastSpeakers, bounded by
