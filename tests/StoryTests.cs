@@ -213,12 +213,12 @@ namespace Tests
         [InlineData("music:off", null, true, 0.1f)]
         [InlineData("music:theme,noloop,0.5", "theme", false, 0.5f)]
         [InlineData("music:theme,0.5,noloop", "theme", false, 0.5f)]
-        public void MusicTags(string _tag, string _track, bool _loop, float _volume)
+        public void MusicTags(string _tag, string _track, bool _loop, float _fadeDuration)
         {
             Parse(_tag, out _, out _, out _, out _, out List<MusicCommand> music, out _, out _, out _);
             Assert.Equal(_track, music.Single().target);
             Assert.Equal(_loop, music.Single().loop);
-            Assert.Equal(_volume, music.Single().duration, 3);
+            Assert.Equal(_fadeDuration, music.Single().duration, 3);
         }
 
         [Fact]

@@ -193,20 +193,20 @@ namespace Swing.ELRIVIO
                         break;
 
                     case TAG_MUSIC:
-                        // The music form is "path|off[,noloop][,volume]". "off" leaves path null,
-                        // which presumably stops the music.
+                        // The music form is "path|off[,noloop][,fadeDuration]". "off" leaves path
+                        // null, which presumably stops the music.
                         var musicArguments = tagSplit[1].Split(',');
 
                         string path = null;
                         bool loop = true;
-                        float volume = 0.1f;
+                        float fadeDuration = 0.1f;
 
                         if (musicArguments[0] != TAG_MUSIC_OFF)
                         {
                             path = musicArguments[0];
                         }
                         // Every argument, including the path and "noloop", goes through TryParse.
-                        // A failed parse leaves volume as it was, so "music:a,0.5,noloop" and
+                        // A failed parse leaves fadeDuration as it was, so "music:a,0.5,noloop" and
                         // "music:a,noloop,0.5" both end with 0.5.
                         foreach (var a in musicArguments)
                         {
@@ -217,11 +217,11 @@ namespace Swing.ELRIVIO
 
                             if(float.TryParse(a, CultureInfo.InvariantCulture, out float value))
                             {
-                                volume = value;
+                                fadeDuration = value;
                             }
                         }
 
-                        _musicCommand.Add(new MusicCommand(path, volume, loop));
+                        _musicCommand.Add(new MusicCommand(path, fadeDuration, loop));
                         break;
 
                     case TAG_DELETELOCATION:
