@@ -104,7 +104,7 @@ namespace Swing.ELRIVIO
             if(Input.GetKeyDown(KeyCode.T))
             {
                 // Forces the story clock to hour 24 from the keyboard.
-                story.variablesState["TIME_HOUR"] = 24f;
+                story.variablesState[InkBridge.INKVAR_TIMEOFDAY] = 24f;
             }
 
             if(Input.GetKeyDown(KeyCode.R))

@@ -139,7 +139,7 @@ namespace Swing.ELRIVIO {
             storyteller.onTimeOfDayChanged += mapPanel.OnTimeOfDayChanged;
             // The intro flag is passed to the story once and then cleared, so a game restarted
             // after EndStory skips the intro.
-            story.variablesState["DO_INTRO"] = doIntro;
+            story.variablesState[InkBridge.INKVAR_DOINTRO] = doIntro;
             doIntro = false;
             
             mapPanel.Stow();
@@ -363,18 +363,18 @@ namespace Swing.ELRIVIO {
 
                     } else if (InkParser.ParseFeedback(text, out string statName)) {
                         switch (statName) {
-                            case "G_CONSISTENCY":
-                                storyteller.OnConsistencyChanged((float)Toolkit.TryCoerce<float>(story.variablesState["G_CONSISTENCY"]), false);
+                            case InkBridge.INKVAR_CONSISTENCY:
+                                storyteller.OnConsistencyChanged((float)Toolkit.TryCoerce<float>(story.variablesState[InkBridge.INKVAR_CONSISTENCY]), false);
                                 break;
-                            case "TIME_HOUR":
-                                storyteller.OnTimeOfDayChanged((float)Toolkit.TryCoerce<float>(story.variablesState["TIME_HOUR"]), false);
+                            case InkBridge.INKVAR_TIMEOFDAY:
+                                storyteller.OnTimeOfDayChanged((float)Toolkit.TryCoerce<float>(story.variablesState[InkBridge.INKVAR_TIMEOFDAY]), false);
                                 break;
-                            case "GAIN_ITEM":
+                            case InkBridge.INKACTION_GAINITEM:
                                 var g = UniqueObject<DataElement>.FindById<Item>(storyteller.lastGainedItem);
                                 Debugger.Feedback("Gain item", Color.white, itemGainFeedback(g), itemGainPrefab.GetDuration());
                                 
                                 break;
-                            case "LOOSE_ITEM":
+                            case InkBridge.INKACTION_LOOSEITEM:
                                 var l = UniqueObject<DataElement>.FindById<Item>(storyteller.lastLostItem);
                                 Debugger.Feedback("Loose item", Color.white, itemLossFeedback(l), itemLossPrefab.GetDuration());
                                 break;
@@ -570,8 +570,8 @@ namespace Swing.ELRIVIO {
         void UpdateInkVariables() {
             // The trailer position is copied into Ink before every step, so the script always
             // reads the current map coordinates.
-            story.variablesState["COORDINATES_X"] = map.trailer.mapPosition.x;
-            story.variablesState["COORDINATES_Y"] = map.trailer.mapPosition.y;
+            story.variablesState[InkBridge.INKVAR_COORDINATES_X] = map.trailer.mapPosition.x;
+            story.variablesState[InkBridge.INKVAR_COORDINATES_Y] = map.trailer.mapPosition.y;
         }
 
         /**
@@ -750,7 +750,7 @@ namespace Swing.ELRIVIO {
                         paused = true;
                         // The cast assumes DAYS_ELAPSED is stored as an int in Ink; any other type
                         // would throw here.
-                        capsule.RuneRitual((int)story.variablesState["DAYS_ELAPSED"], () => {
+                        capsule.RuneRitual((int)story.variablesState[InkBridge.INKVAR_DAYS_ELAPSED], () => {
                             paused = false;
                             RefreshView(true);
                         });
@@ -1025,8 +1025,8 @@ namespace Swing.ELRIVIO {
         }
 
         void OnReachLocation(Ink.Runtime.Choice choice, LocationGraphic location) {
-            story.variablesState["LOCATION_DECK"] = location.DeckId();
-            story.variablesState["LOCATION_ID"] = location.id;
+            story.variablesState[InkBridge.INKVAR_DECK_LOCATION] = location.DeckId();
+            story.variablesState[InkBridge.INKVAR_DECK_LOCATIONID] = location.id;
 
             story.ChooseChoiceIndex(choice.index);
             RefreshView(true);
@@ -1048,14 +1048,14 @@ namespace Swing.ELRIVIO {
         }
 
         void OnObjectChoose(Ink.Runtime.Choice choice, AttributeDatabase choiceObj, List<AttributeDatabase> inappropriateObjects) {
-            story.variablesState["CHOICE_OBJECT"] = choiceObj.id;
-            story.variablesState["CHOICE_NAME_RAW"] = choiceObj.GetValueFromPath("attributes.name");
+            story.variablesState[InkBridge.INKVAR_CHOICE_OBJECT] = choiceObj.id;
+            story.variablesState[InkBridge.INKVAR_CHOICE_NAME] = choiceObj.GetValueFromPath("attributes.name");
             if(inappropriateObjects != null) {
                 // The Ink script learns whether the picked item was among those the query marked
                 // unsuitable.
-                story.variablesState["CHOICE_INAPPROPRIATE"] = inappropriateObjects.Contains(choiceObj);
+                story.variablesState[InkBridge.INKVAR_CHOICE_INAPPROPRIATE] = inappropriateObjects.Contains(choiceObj);
             } else {
-                story.variablesState["CHOICE_INAPPROPRIATE"] = false;
+                story.variablesState[InkBridge.INKVAR_CHOICE_INAPPROPRIATE] = false;
             }
 
             story.ChooseChoiceIndex(choice.index);
