@@ -253,10 +253,10 @@ namespace Swing.ELRIVIO {
 
             // The panel reports how long the text display still takes. Choices, the rune panel and
             // availability all wait that same time, so they appear together.
-            narrativePanel.OnDisplayedAllText(out float diagF);
-            setupRunePanel = StartCoroutine(WaitAndSetupRunePanel(diagF));
-            showChoicesDelayed = StartCoroutine(WaitAndShowChoices(diagF));
-            setAvailableDelayed = StartCoroutine(WaitAndSetAvailable(diagF));
+            narrativePanel.OnDisplayedAllText(out float displayDuration);
+            setupRunePanel = StartCoroutine(WaitAndSetupRunePanel(displayDuration));
+            showChoicesDelayed = StartCoroutine(WaitAndShowChoices(displayDuration));
+            setAvailableDelayed = StartCoroutine(WaitAndSetAvailable(displayDuration));
         }
 
         IEnumerator WaitAndShowChoices(float _waitTime) {
@@ -370,13 +370,13 @@ namespace Swing.ELRIVIO {
                                 storyteller.OnTimeOfDayChanged((float)Toolkit.TryCoerce<float>(story.variablesState[InkBridge.INKVAR_TIMEOFDAY]), false);
                                 break;
                             case InkBridge.INKACTION_GAINITEM:
-                                var g = UniqueObject<DataElement>.FindById<Item>(storyteller.lastGainedItem);
-                                Debugger.Feedback("Gain item", Color.white, itemGainFeedback(g), itemGainPrefab.GetDuration());
+                                var gainedItem = UniqueObject<DataElement>.FindById<Item>(storyteller.lastGainedItem);
+                                Debugger.Feedback("Gain item", Color.white, itemGainFeedback(gainedItem), itemGainPrefab.GetDuration());
                                 
                                 break;
                             case InkBridge.INKACTION_LOOSEITEM:
-                                var l = UniqueObject<DataElement>.FindById<Item>(storyteller.lastLostItem);
-                                Debugger.Feedback("Loose item", Color.white, itemLossFeedback(l), itemLossPrefab.GetDuration());
+                                var lostItem = UniqueObject<DataElement>.FindById<Item>(storyteller.lastLostItem);
+                                Debugger.Feedback("Loose item", Color.white, itemLossFeedback(lostItem), itemLossPrefab.GetDuration());
                                 break;
                             default:
                                 Debug.LogError("UNKNOW FEEDBACK :" + statName);
