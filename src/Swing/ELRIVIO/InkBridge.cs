@@ -487,7 +487,7 @@ namespace Swing.ELRIVIO
         private static object ink_GetValue(int _objId, string _path)
         {
             // Values are returned untouched, and a missing attribute comes back as null.
-            return AttributeDatabase.GetAttributeValueFromPath(_objId, _path) ?? null;
+            return AttributeDatabase.GetAttributeValueFromPath(_objId, _path);
         }
 
         private static void ink_SetValue(int _objId, string _path, object _value)
@@ -581,8 +581,8 @@ namespace Swing.ELRIVIO
             // DrawQuest fills lastDrawnEntryPoint as an out parameter. Both statics then describe
             // this draw and are read later by NewEntryPoint to set the source quest. An unknown
             // deck id is not checked and would throw.
-            var ep = d.DrawQuest(out lastDrawnEntryPoint);
-            lastDrawnQuest = ep;
+            var drawnQuest = d.DrawQuest(out lastDrawnEntryPoint);
+            lastDrawnQuest = drawnQuest;
             // Event id and duration are mirrored into ink so the story can discard or time the
             // drawn event. -1 marks that nothing was drawn.
             if (lastDrawnEntryPoint != null)
@@ -595,10 +595,10 @@ namespace Swing.ELRIVIO
                 story.variablesState[INKVAR_ENTRYPOINT_ID] = -1;
                 story.variablesState[INKVAR_LAST_EVENT_DURATION] = -1;
             }
-            if (ep != null)
+            if (drawnQuest != null)
             {
 
-                return ep.path;
+                return drawnQuest.path;
             }
             else
             {
@@ -715,8 +715,7 @@ namespace Swing.ELRIVIO
             // templateIndex is the reference key string, not a numeric index. An unknown key
             // yields null through the as cast.
             LocationTemplate tpl = referenceLibrary.GetReferenceFinder("locationDecks")[templateIndex] as LocationTemplate;
-            var newlocId = map.CreateLocation(tpl, x, y);
-            return newlocId;
+            return map.CreateLocation(tpl, x, y);
         }
 
         private static object ink_CreateLocationAtDistance(object[] args)
@@ -744,14 +743,14 @@ namespace Swing.ELRIVIO
                 var dir = map.GetLocationDirection(l);
                 // Angle from the positive x axis in degrees, then folded into the range 0 to 360.
                 // For example, -90 becomes (−90 + 360) % 360 = 270, and 45 stays 45.
-                float a = Toolkit.SignedAngle(Vector2.right, dir) * Mathf.Rad2Deg;
-                a = (a + 360) % 360;
+                float angle = Toolkit.SignedAngle(Vector2.right, dir) * Mathf.Rad2Deg;
+                angle = (angle + 360) % 360;
 
                 // Distance is written as a side output before returning, so the story must read
                 // LOCATION_DISTANCE after this call. It is the straight-line map distance from the
                 // trailer, not the value in dir.
                 story.variablesState[INKVAR_LOCATION_DISTANCE] = (l.mapPosition - map.trailer.mapPosition).magnitude;
-                return a;
+                return angle;
             }
             else
             {
