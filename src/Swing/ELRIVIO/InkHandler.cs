@@ -334,8 +334,8 @@ namespace Swing.ELRIVIO
 
 			var minCD = (int)parameters[2];
 			var maxCD = (int)parameters[3];
-			var minDP = (int)parameters[4];
-			var maxDP = (int)parameters[5];
+			var minObso = (int)parameters[4];
+			var maxObso = (int)parameters[5];
 
 			Quest quest = new Quest(pt, 1);
 			// New quests always point at the root quest of a chain, never at an intermediate one.
@@ -348,12 +348,12 @@ namespace Swing.ELRIVIO
                 // A ticket weight is cast from int and a token weight from float. The cast throws
                 // if ink passes the other numeric type.
                 var weight = (int)parameters[1];
-                CreateTicketForQuest(quest, weight, minCD, maxCD, minDP, maxDP, deck);
+                CreateTicketForQuest(quest, weight, minCD, maxCD, minObso, maxObso, deck);
             } else {
 				var weight = (float)parameters[1];
                 // A token goes into the deck that held the last drawn entry point; a ticket always
                 // goes into the main deck.
-                CreateTokenForQuest(quest, weight, minCD, maxCD, minDP, maxDP, lastDrawnEntryPoint.Container);
+                CreateTokenForQuest(quest, weight, minCD, maxCD, minObso, maxObso, lastDrawnEntryPoint.Container);
             }
             return true;
         }
@@ -1026,8 +1026,7 @@ namespace Swing.ELRIVIO
         }
 
         TextButton CreateRuneGrabView(string word) {
-            var button = CreateLink(word, runeLinkPrefab, "<i>", "</i>");
-            return button;
+            return CreateLink(word, runeLinkPrefab, "<i>", "</i>");
         }
 
         /// <summary>
