@@ -57,15 +57,15 @@ namespace Swing.ELRIVIO
 			}
 		}
 
-		public void OnTimeOfDayChanged(float f, bool silent)
+		public void OnTimeOfDayChanged(float _timeOfDay, bool silent)
 		{
 			// The delta is only used for the feedback text; listeners get the new absolute value.
-			float delta = f - timeOfDay;
-			timeOfDay = f;
+			float delta = _timeOfDay - timeOfDay;
+			timeOfDay = _timeOfDay;
 
 			if (onTimeOfDayChanged != null)
 			{
-				onTimeOfDayChanged.Invoke(f);
+				onTimeOfDayChanged.Invoke(_timeOfDay);
 			}
 
 			// When silent, only the sound and feedback are skipped; listeners and the day-end
@@ -87,20 +87,20 @@ namespace Swing.ELRIVIO
 			}
 		}
 
-		public void OnConsistencyChanged(float f, bool silent)
+		public void OnConsistencyChanged(float _consistency, bool silent)
 		{
-			float delta = f - consistency;
-			consistency = f;
+			float delta = _consistency - consistency;
+			consistency = _consistency;
 
 			if (onConsistencyChanged != null)
 			{
-				onConsistencyChanged.Invoke(f);
+				onConsistencyChanged.Invoke(_consistency);
 			}
 		}
 
-		public void OnRunesLeftChange(int f, bool silent)
+		public void OnRunesLeftChange(int _runesLeft, bool silent)
 		{
-			int delta = f - runesLeft;
+			int delta = _runesLeft - runesLeft;
 
 			// Feedback only for a real change, so setting the same count again stays quiet.
 			if (delta != 0)
@@ -108,31 +108,31 @@ namespace Swing.ELRIVIO
 				Debugger.NumericFeedback("Runes left", delta);
 			}
 
-			runesLeft = f;
+			runesLeft = _runesLeft;
 		}
 
-		public void OnRunesGoodChange(int f, bool silent)
+		public void OnRunesGoodChange(int _runesGood, bool silent)
 		{
-			int delta = f - runesGood;
+			int delta = _runesGood - runesGood;
 
 			if (delta != 0)
 			{
 				Debugger.NumericFeedback("Runes good", delta);
 			}
 
-			runesGood = f;
+			runesGood = _runesGood;
 		}
 
-		public void OnRunesBadChange(int f, bool silent)
+		public void OnRunesBadChange(int _runesBad, bool silent)
 		{
-			int delta = f - runesBad;
+			int delta = _runesBad - runesBad;
 
 			if (delta != 0)
 			{
 				Debugger.NumericFeedback("Runes bad", delta);
 			}
 
-			runesBad = f;
+			runesBad = _runesBad;
 		}
 	}
 }
