@@ -727,7 +727,7 @@ namespace Swing.ELRIVIO
         public int CreateLocation(LocationTemplate template, int spawnCellX, int spawnCellY)
         {
             int locationId;
-            bool b = TryInstantiateLocation(template, spawnCellX, spawnCellY, null, out locationId);
+            TryInstantiateLocation(template, spawnCellX, spawnCellY, null, out locationId);
 
             return locationId;
         }
@@ -790,21 +790,21 @@ namespace Swing.ELRIVIO
                     }
                     else
                     {
-                        bool b;
+                        bool neighborYields;
                         if (eventCell.x != neighbor.x)
                         {
-                            b = neighbor.x > eventCell.x;
+                            neighborYields = neighbor.x > eventCell.x;
                         }
                         else if (eventCell.y != neighbor.y)
                         {
-                            b = neighbor.y > eventCell.y;
+                            neighborYields = neighbor.y > eventCell.y;
                         }
                         else
                         {
                             throw new System.Exception("Same event cell check ?????");                            
                         }
 
-                        if (b)
+                        if (neighborYields)
                         {
                             UnspawnEventCell(neighbor);
                             SpawnEventCell(neighbor);
@@ -819,7 +819,7 @@ namespace Swing.ELRIVIO
 
                 LocationGraphic locationGraphic;
                 MapIcon icon;
-                GameObject go = SpawnLocationTemplate(template, spawnCellX, spawnCellY, out locationGraphic, out icon);
+                SpawnLocationTemplate(template, spawnCellX, spawnCellY, out locationGraphic, out icon);
 
                 // The event-cell coordinates are passed only when an event cell exists. Free
                 // locations get (0,0) and false.
@@ -859,7 +859,7 @@ namespace Swing.ELRIVIO
                     {
                         LocationGraphic locationGraphic;
                         MapIcon icon;
-                        GameObject go = SpawnLocationTemplate(template, spawnCellX, spawnCellY, out locationGraphic, out icon);
+                        SpawnLocationTemplate(template, spawnCellX, spawnCellY, out locationGraphic, out icon);
 
                         locationGraphic.Init(template, null, null, new Vector2(spawnCellX, spawnCellY), this, eventCell.x, eventCell.y, true);
 
@@ -945,9 +945,9 @@ namespace Swing.ELRIVIO
 
         bool CheckEmbelishmentSeparationDistance(int x, int y, List<LocationGraphic> embelishments, EventCell eventCell)
         {
-            foreach (LocationGraphic ecs in embelishments)
+            foreach (LocationGraphic embelishment in embelishments)
             {
-                if (Vector2.Distance(ecs.mapPosition, new Vector2(x, y)) < embelishmentMinSeparationDistance)
+                if (Vector2.Distance(embelishment.mapPosition, new Vector2(x, y)) < embelishmentMinSeparationDistance)
                 {
                     return false;
                 }
