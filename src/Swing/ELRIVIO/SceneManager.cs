@@ -129,26 +129,26 @@ namespace Swing.ELRIVIO
 
 		private void Start()
 		{
-			float a;
-			float b;
+			float focusDuration;
+			float prefocusDuration;
 			// Opens on the inside view facing left; an "immediate" move must exist in cameraMoves
 			// or nothing happens.
-			Focus(FocusTarget.ADAMA, "immediate", 0, out a, out b);
+			Focus(FocusTarget.ADAMA, "immediate", 0, out focusDuration, out prefocusDuration);
 		}
 
 		//temp input for testing
 		void Update()
 		{
-			float a;
+			float prefocusDuration;
 			if (Input.GetKeyDown(KeyCode.LeftArrow))
 			{
-				FocusInside(false, cameraMoves[0], out a);
+				FocusInside(false, cameraMoves[0], out prefocusDuration);
 				narrativePanel.SwitchSide(false, cameraMoves[0]);
 				choicePanel.SwitchSide(false, cameraMoves[0]);
 			}
 			else if (Input.GetKeyDown(KeyCode.RightArrow))
 			{
-				FocusInside(true, cameraMoves[0], out a);
+				FocusInside(true, cameraMoves[0], out prefocusDuration);
 				narrativePanel.SwitchSide(true, cameraMoves[0]);
 				choicePanel.SwitchSide(true, cameraMoves[0]);
 			}
@@ -238,7 +238,7 @@ namespace Swing.ELRIVIO
 
 			// Delayed by the closing time so the pan begins after the door has shut; for example,
 			// a 0.5 s close and a 1 s move end at 1.5 s.
-			this.ExclusiveProcess<int>(_move.duration, _prefocusDuration, (t, j) =>
+			this.ExclusiveProcess<int>(_move.duration, _prefocusDuration, (t, args) =>
 			{
 				camPosFocus.x = Mathf.Lerp(camPos.x, _focusRight ? cameraFocusRightX : cameraFocusLeftX, t);
 				cameraStand.transform.position = camPosFocus;
@@ -280,7 +280,7 @@ namespace Swing.ELRIVIO
 
 			trailerHinge.Close(true);
 
-			this.ExclusiveProcess<int>(_move.duration, 0, (t, j) =>
+			this.ExclusiveProcess<int>(_move.duration, 0, (t, args) =>
 			{
 				camPosFocus.x = Mathf.Lerp(camPos.x, outsideImage.transform.position.x, t);
 				cameraStand.transform.position = camPosFocus;
@@ -322,7 +322,7 @@ namespace Swing.ELRIVIO
 		IEnumerator PrezoomCoroutine(float _duration, AnimationCurve _curve)
 		{
 			Vector3 posAtStart = cameraZoom.transform.localPosition;
-			var proc = this.Process<bool>(_duration, 0, (t, args) =>
+			yield return this.Process<bool>(_duration, 0, (t, args) =>
 			{
 				cameraZoom.transform.localPosition = Vector3.Lerp(posAtStart, posAtStart + Vector3.forward * 2, t);
 
@@ -332,7 +332,6 @@ namespace Swing.ELRIVIO
 				// base divided by 1.3.
 				mapCam.orthographicSize = baseMapCamSize / mapZoom;
 			}, _curve);
-			yield return proc;
 			// Prezoom is a brief push that snaps camera and map back to where they started.
 			cameraZoom.transform.localPosition = posAtStart;
 			mapPanel.localScale = Vector3.one;
@@ -341,14 +340,13 @@ namespace Swing.ELRIVIO
 
 		IEnumerator PanoramaCoroutine(float _duration, AnimationCurve _curve)
 		{
-			var proc = this.Process<bool>(_duration, 0, (t, args) =>
+			yield return this.Process<bool>(_duration, 0, (t, args) =>
 			{
 				// A zoom below 1 widens the view: at 0.4 the size is 2.5 times the base. It is not
 				// reset afterwards; ResetMapZoom does that.
 				float mapZoom = Mathf.Lerp(1, 0.4f, t);
 				mapCam.orthographicSize = baseMapCamSize / mapZoom;
 			}, _curve);
-			yield return proc;
 		}
 
 		public void ResetMapZoom()
