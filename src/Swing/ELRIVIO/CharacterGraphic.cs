@@ -266,9 +266,9 @@ namespace Swing.ELRIVIO
 
             // Fades the current symbol out over 0.2 s, swaps the sprite at 0.8 s, then fades the
             // new one in from 1.2 s to 1.4 s. An unknown symbol throws when the swap runs.
-            this.Process<bool>(0.2f, 0, (i, j) => symbolRenderer.color = Color.Lerp(Color.clear, Color.white, 1 - i));
+            this.Process<bool>(0.2f, 0, (t, args) => symbolRenderer.color = Color.Lerp(Color.clear, Color.white, 1 - t));
             this.Schedule(() => symbolRenderer.sprite = symbolFinder[symbol.ToLower()], 0.8f);
-            this.Process<bool>(0.2f, 1.2f, (i, j) => symbolRenderer.color = Color.Lerp(Color.clear, Color.white, i));
+            this.Process<bool>(0.2f, 1.2f, (t, args) => symbolRenderer.color = Color.Lerp(Color.clear, Color.white, t));
         }
 
         void GenericAnimationEmote(string anim, bool noBlink, out float _duration)

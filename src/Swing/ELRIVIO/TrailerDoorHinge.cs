@@ -41,11 +41,11 @@ namespace Swing.ELRIVIO
                 (
                     openDuration,
                     0.0f,
-                    (i, j) =>
+                    (t, args) =>
                     {
                         // LerpUnclamped lets curve values outside 0..1 swing past the open or
                         // closed angle, for overshoot.
-                        transform.localEulerAngles = Vector3.right * Mathf.LerpUnclamped(closedAngle, openAngle, i);
+                        transform.localEulerAngles = Vector3.right * Mathf.LerpUnclamped(closedAngle, openAngle, t);
                     },
                     openCurve
                 );
@@ -71,11 +71,11 @@ namespace Swing.ELRIVIO
                 (
                     closeDuration,
                     0.0f,
-                    (i, j) =>
+                    (t, args) =>
                     {
                         // Runs the same lerp in reverse, so at the curve's end value of 1 the door
                         // is at closedAngle.
-                        transform.localEulerAngles = Vector3.right * Mathf.LerpUnclamped(closedAngle, openAngle, 1.0f - i);
+                        transform.localEulerAngles = Vector3.right * Mathf.LerpUnclamped(closedAngle, openAngle, 1.0f - t);
                     },
                     closeCurve
                 );
