@@ -214,7 +214,7 @@ namespace Swing.ELRIVIO
         {
             // The spawned object is not kept or destroyed here; surpriseDuration only tells the
             // caller how long to wait.
-            var surprise = Instantiate(surprisePrefab, transform, false);
+            Instantiate(surprisePrefab, transform, false);
             _duration = surpriseDuration;
         }
 
@@ -222,7 +222,7 @@ namespace Swing.ELRIVIO
         {
             if(blink)
                 ResumeBlink(0);
-            var anim = this.skeletonAnimation.AnimationState.SetAnimation(0, "idle", true);
+            this.skeletonAnimation.AnimationState.SetAnimation(0, "idle", true);
             _duration = 0.2f;
         }
 
