@@ -36,12 +36,12 @@ namespace Swing.ELRIVIO
 			float p = ((start.x + start.y) % spacing + spacing) % spacing;
 			
 			while(p < buildPathDist) {
-				SpriteRenderer temp = Instantiate(pointPrefab, map.MapToWorldCoordinates(start + dir * p), Quaternion.identity);
-				temp.transform.SetParent(transform, false);
+				SpriteRenderer marker = Instantiate(pointPrefab, map.MapToWorldCoordinates(start + dir * p), Quaternion.identity);
+				marker.transform.SetParent(transform, false);
 
 				// Stores the distance left to end. Markers go from start to end, so this value
 				// falls along the list.
-				PathPoint point = new PathPoint(temp.gameObject, buildPathDist - p);
+				PathPoint point = new PathPoint(marker.gameObject, buildPathDist - p);
 				pathPoints.Add(point);
 
 				p += spacing;
