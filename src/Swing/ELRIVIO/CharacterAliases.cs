@@ -70,8 +70,8 @@ namespace Swing.ELRIVIO
       // Temporary aliases may be rebound; a permanent alias, once set, is kept and a repeat is
       // only logged.
       var setToUse = _temp ? characters : permanentCharacters;
-      Character _value;
-      if (!setToUse.TryGetValue(_alias, out _value))
+      Character registered;
+      if (!setToUse.TryGetValue(_alias, out registered))
       {
         aliases.Add(_alias);
         characterData.Add(_character);
@@ -131,14 +131,14 @@ namespace Swing.ELRIVIO
     /// </summary>
     public Character GetCharacter(string _alias)
     {
-      Character _value;
-      if (characters.TryGetValue(_alias, out _value))
+      Character character;
+      if (characters.TryGetValue(_alias, out character))
       {
-        return _value;
+        return character;
       }
-      if (permanentCharacters.TryGetValue(_alias, out _value))
+      if (permanentCharacters.TryGetValue(_alias, out character))
       {
-        return _value;
+        return character;
       }
 
       return null;
