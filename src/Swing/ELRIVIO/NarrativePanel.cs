@@ -238,9 +238,9 @@ namespace Swing.ELRIVIO
             {
                 // The regular material replaces the reveal material on all existing text, so
                 // earlier text no longer follows the cross-fade offset.
-                foreach (TextWithEvents tansp in tb.GetComponentsInChildren<TextWithEvents>())
+                foreach (TextWithEvents textContent in tb.GetComponentsInChildren<TextWithEvents>())
                 {
-                    tansp.material = tb.regularMat;
+                    textContent.material = tb.regularMat;
                 }
             }
 
@@ -347,9 +347,9 @@ namespace Swing.ELRIVIO
         {
             foreach (TextBox tb in textBoxes)
             {
-                foreach (TextWithEvents tansp in tb.GetComponentsInChildren<TextWithEvents>())
+                foreach (TextWithEvents textContent in tb.GetComponentsInChildren<TextWithEvents>())
                 {
-                    tansp.material = tb.regularMat;
+                    textContent.material = tb.regularMat;
                 }
             }
 
@@ -648,8 +648,8 @@ namespace Swing.ELRIVIO
         {
             while (contentCreations.Count > 0)
             {
-                Func<TextWithEvents> a = contentCreations.Dequeue();
-                a();
+                Func<TextWithEvents> contentCreation = contentCreations.Dequeue();
+                contentCreation();
             }
         }
 
@@ -728,23 +728,23 @@ namespace Swing.ELRIVIO
             bool createNewBox = _character != null || _character != lastCharacter || currentTextBox == null || forceNewBox == true;
             if (createNewBox == true)
             {
-                GameObject newTextBox3D = Instantiate(boxPrefab, Vector3.zero, Quaternion.identity);
-                newTextBox3D.transform.SetParent(narrativePanel.transform, false);
+                GameObject newTextBoxObject = Instantiate(boxPrefab, Vector3.zero, Quaternion.identity);
+                newTextBoxObject.transform.SetParent(narrativePanel.transform, false);
 
                 if (_character != null)
                 {
-                    GameObject _textBox3D = Instantiate(_character.template.textBoxPrefab);
-                    _textBox3D.transform.SetParent(newTextBox3D.transform, false);
+                    GameObject characterBoxObject = Instantiate(_character.template.textBoxPrefab);
+                    characterBoxObject.transform.SetParent(newTextBoxObject.transform, false);
                     if (_character.template.alignDialogLeft == true)
                     {
-                        _textBox3D.transform.SetAsFirstSibling();
+                        characterBoxObject.transform.SetAsFirstSibling();
                     }
-                    newTextBox3D = _textBox3D;
+                    newTextBoxObject = characterBoxObject;
                 }
 
                 // For dialogue this is the character's inner box. The outer row holds it next to
                 // any other children, and its order depends on alignDialogLeft.
-                currentTextBox = newTextBox3D.GetComponentInChildren<Image>().GetComponent<TextBox>();
+                currentTextBox = newTextBoxObject.GetComponentInChildren<Image>().GetComponent<TextBox>();
 
                 if (_character != null)
                 {
@@ -752,7 +752,7 @@ namespace Swing.ELRIVIO
                     imageRenderers.ForEach(a => a.color = _character.template.boxTint);
                 }
 
-                textBoxes.Add(newTextBox3D.GetComponent<TextBox>());
+                textBoxes.Add(newTextBoxObject.GetComponent<TextBox>());
 
                 newTextBoxesCount++;
             }
@@ -768,23 +768,23 @@ namespace Swing.ELRIVIO
                     spacing.minHeight = narrativeSpacing;
                 }
             }
-            GameObject text_o = Instantiate(boxContentPrefab);
-            text_o.name = "TextContent";
-            text_o.transform.SetParent(currentTextBox.transform, false);
-            text_o.transform.localScale = Vector3.one;
+            GameObject contentObject = Instantiate(boxContentPrefab);
+            contentObject.name = "TextContent";
+            contentObject.transform.SetParent(currentTextBox.transform, false);
+            contentObject.transform.localScale = Vector3.one;
 
-            TextWithEvents tansp = text_o.GetComponent<TextWithEvents>();
-            tansp.text = _text;
-            tansp.rawText = _text;
-            tansp.material.SetFloat("_CrossFadeOffset", 0f);
+            TextWithEvents textContent = contentObject.GetComponent<TextWithEvents>();
+            textContent.text = _text;
+            textContent.rawText = _text;
+            textContent.material.SetFloat("_CrossFadeOffset", 0f);
 
             if (_character != null)
             {
-                tansp.ApplyFontStyle(_character.template.fontStyle);
-                tansp.color = _character.template.fontColor;
+                textContent.ApplyFontStyle(_character.template.fontStyle);
+                textContent.color = _character.template.fontColor;
             }
 
-            lastTextInstance = tansp;
+            lastTextInstance = textContent;
             lastCharacter = _character;
 
             // Only text appended to a box from an earlier refresh counts as enlarging. Text in a
@@ -795,12 +795,12 @@ namespace Swing.ELRIVIO
                 {
                     if (currentTextBox.NewlyCreated == false)
                     {
-                        enlargingTextContents.Add(tansp);
+                        enlargingTextContents.Add(textContent);
                     }
                 }
             }
 
-            return tansp;
+            return textContent;
         }
 
 
@@ -940,9 +940,9 @@ namespace Swing.ELRIVIO
             /// <summary>
             /// The first argument is stored as the number of characters in the run.
             /// </summary>
-            public TextAppearInstruction(int _charId, bool _isVisibleText)
+            public TextAppearInstruction(int _charCount, bool _isVisibleText)
             {
-                charCount = _charId;
+                charCount = _charCount;
                 isVisibleText = _isVisibleText;
             }
         }
