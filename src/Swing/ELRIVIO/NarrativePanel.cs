@@ -284,7 +284,7 @@ namespace Swing.ELRIVIO
 
             // Once the panel is taller than 1.5 screen heights, the oldest box is destroyed. Only
             // one box is removed per call; if it was new in this pass, it no longer counts as new.
-            if (newContentHeight > 0f && narrativePanel.rect.yMax > ((float)Screen.height) * 1.5f)
+            if (newContentHeight > 0f && narrativePanel.rect.yMax > Screen.height * 1.5f)
             {
                 TextBox tb = textBoxes[0];
                 textBoxes.Remove(tb);
@@ -317,7 +317,6 @@ namespace Swing.ELRIVIO
             // The newest newTextBoxesCount entries are the boxes created since the last refresh.
             // These are the boxes that fade in.
             List<CanvasGroup> newTextBoxesCanvas = textBoxes.GetRange(textBoxes.Count - newTextBoxesCount, newTextBoxesCount).ConvertAll(a => a.GetComponent<CanvasGroup>());
-            List<RectTransform> newTextBoxesRect = textBoxes.GetRange(textBoxes.Count - newTextBoxesCount, newTextBoxesCount).ConvertAll(a => a.GetComponent<RectTransform>());
             this.Process(slideDuration, 0f, NewContentFade_Step, this.fadeCurve, newTextBoxesCanvas);
 
             // Links are shown by swapping in rawText, which carries the anchor markup added by
@@ -428,7 +427,6 @@ namespace Swing.ELRIVIO
             List<GameObject> textboxes = new List<GameObject>();
             List<LayoutElement> sizingLayoutElements = new List<LayoutElement>();
             List<LayoutElement> spacingLayoutElements = new List<LayoutElement>();
-            List<CanvasGroup> textBoxesCanvas = textBoxes.ConvertAll(a => a.GetComponent<CanvasGroup>());
 
             List<float> minheights = new List<float>();
 
@@ -715,7 +713,6 @@ namespace Swing.ELRIVIO
 
             GameObject boxPrefab = textBoxPrefab;
             GameObject boxContentPrefab = textBoxContentPrefab;
-            bool newTextBox = false;
 
             if (_character != null)
             {
@@ -843,8 +840,7 @@ namespace Swing.ELRIVIO
         /// </summary>
         public Dealboard CreateDealboard()
         {
-            Dealboard d = Instantiate(dealboardPrefab, canvas.transform, false);
-            return d;
+            return Instantiate(dealboardPrefab, canvas.transform, false);
         }
 
         /// <summary>
