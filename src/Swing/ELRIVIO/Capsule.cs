@@ -108,19 +108,16 @@ namespace Swing.ELRIVIO
 
         IEnumerator NeedleAdjust()
         {
-            Coroutine needleCo;
             ForceUpdateNeedle();
             float targetEuler = fakeConsistency * -multiplier;
             // Swings from the resting value to the acknowledged one over 2 seconds. The resting
             // value only updates once the swing ends.
             float baseEuler = currentConsistency * -multiplier;
-            needleCo = this.Process<bool>(2f, 0f,
+            yield return this.Process<bool>(2f, 0f,
                 (t, args) =>
                 {
                     needle.transform.eulerAngles = Vector3.forward * Mathf.LerpUnclamped(baseEuler, targetEuler, t);
                 }, needleCurve);
-
-            yield return needleCo;
 
             currentConsistency = fakeConsistency;
         }
@@ -138,14 +135,12 @@ namespace Swing.ELRIVIO
                 daysElapsed = 1;
             }
             int i = daysElapsed;
-            Coroutine c;
 
             RefreshFakeConsistency();
             currentConsistency = fakeConsistency;
             ForceUpdateNeedle();
 
-            c = Show();
-            yield return c;
+            yield return Show();
             yield return new WaitForSeconds(2);
             Coroutine[] allRunes = new Coroutine[daysElapsed];
             // Clears handlers from earlier rituals so only this ritual's runes report.
@@ -267,13 +262,10 @@ namespace Swing.ELRIVIO
 
         IEnumerator FeedbackInsertCoroutine(System.Action onFinish)
         {
-            Coroutine showInsert;
-
             // The capsule camera renders only while the insert is shown.
             capsuleCam.enabled = true;
             ForceUpdateNeedle();
-            showInsert = ShowInsert();
-            yield return showInsert;
+            yield return ShowInsert();
 
             yield return new WaitForSeconds(0.3f);
 
@@ -296,10 +288,7 @@ namespace Swing.ELRIVIO
 
             yield return new WaitForSeconds(3.5f);
 
-            Coroutine hideInsert;
-
-            hideInsert = HideInsert();
-            yield return hideInsert;
+            yield return HideInsert();
 
             capsuleCam.enabled = false;
 

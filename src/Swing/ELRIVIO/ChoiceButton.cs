@@ -31,8 +31,7 @@ namespace Swing.ELRIVIO
             rectTransform = GetComponent<RectTransform>();
             // Copies the material so the _CrossFadeOffset animation does not affect other Text
             // components sharing it.
-            Material material = Instantiate(text.material);
-            text.material = material;
+            text.material = Instantiate(text.material);
 
             canvasGroup = GetComponent<CanvasGroup>();
         }
@@ -69,10 +68,9 @@ namespace Swing.ELRIVIO
             // The offset starts 5 below zero and ends at length + 5. For example, a 20-character
             // text sweeps from −5 to 25 over 0.2 s after a 0.3 s delay.
             text.materialForRendering.SetFloat("_CrossFadeOffset", -5);
-            Coroutine reveal = this.Process<float>(textAppearTime * text.text.Length, 0.3f, (t, a) => {
+            yield return this.Process<float>(textAppearTime * text.text.Length, 0.3f, (t, a) => {
                 text.materialForRendering.SetFloat("_CrossFadeOffset", t * (text.text.Length + 5));
             });
-            yield return reveal;
             // After the reveal, the shared fixed material replaces the per-button copy, which
             // is destroyed.
             Destroy(text.material);

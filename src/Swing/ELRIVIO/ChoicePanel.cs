@@ -600,8 +600,7 @@ public class ChoicePanel : MonoBehaviour
     {
         // Waiting on the nested coroutine means the callback runs only after both blink cycles,
         // about 0.24 s.
-        var coroutine = StartCoroutine(Blink(_graphic));
-        yield return coroutine;
+        yield return StartCoroutine(Blink(_graphic));
         _choiceCallback();
     }
 

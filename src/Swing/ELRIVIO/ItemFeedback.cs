@@ -51,18 +51,16 @@ namespace Swing.ELRIVIO
             targetPos.y = targetY;
 
             // Rises to targetY over appearTime along appearCurve; only y changes.
-            Coroutine coroutine = this.Process<bool>(appearTime, 0, (t, args) =>
+            yield return this.Process<bool>(appearTime, 0, (t, args) =>
             {
                 rectTransform.anchoredPosition = Vector2.Lerp(posAtStart, targetPos, t);
 
             }, appearCurve);
 
-            yield return coroutine;
-
             // Holds the notice in place before it fades.
             yield return new WaitForSeconds(pauseTime);
 
-            coroutine = this.Process<bool>(fadeTime, 0, (t, args) =>
+            yield return this.Process<bool>(fadeTime, 0, (t, args) =>
             {
                 //reduce scale and opacity
                 rectTransform.localScale = Vector2.Lerp(Vector2.one, targetScale * Vector2.one, t);
@@ -71,8 +69,6 @@ namespace Swing.ELRIVIO
                 canvasGroup.alpha = 1 - t;
 
             }, fadeCurve);
-
-            yield return coroutine;
 
             Destroy(gameObject);
         }

@@ -164,8 +164,7 @@ namespace Swing.ELRIVIO
 		/// The two 0.5 second phases of HideMap.
 		/// </summary>
 		public float GetHideDuration() {
-			float t = .5f + .5f;
-			return t;
+			return .5f + .5f;
 		}
 
 		

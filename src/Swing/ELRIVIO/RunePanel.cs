@@ -385,8 +385,7 @@ namespace Swing.ELRIVIO
                 // during a drag.
                 if (!Input.GetMouseButton(0))
                 {
-                    string message = "Grab rune : " + _runeName;
-                    runeScreenInfoText.text = message;
+                    runeScreenInfoText.text = "Grab rune : " + _runeName;
                 }
 
                 // Hides the held picto while over its source word.
@@ -412,8 +411,7 @@ namespace Swing.ELRIVIO
 
         private TextButton CreateRuneGrabView(string word)
         {
-            TextButton link = CreateLink(word, runeLinkPrefab, prefix: "<i>", suffix: "</i>");
-            return link;
+            return CreateLink(word, runeLinkPrefab, prefix: "<i>", suffix: "</i>");
         }
 
         private TextButton CreateLink(string text, TextButton prefab, string prefix = "", string suffix = "")

@@ -59,11 +59,10 @@ namespace Swing.ELRIVIO
 			// does not fight the layout group, and it is given back afterwards.
 			GetComponent<HorizontalOrVerticalLayoutGroup>().childControlHeight = false;
 			GetComponent<HorizontalOrVerticalLayoutGroup>().childControlWidth = false;
-			Coroutine scaling = this.Process<float>(scaleDuration, 0, (t, b) =>
+			yield return this.Process<float>(scaleDuration, 0, (t, b) =>
 			{
 				rectTransform.localScale = Vector3.one * t;
 			}, scaleCurve);
-			yield return scaling;
 			GetComponent<HorizontalOrVerticalLayoutGroup>().childControlHeight = true;
 			GetComponent<HorizontalOrVerticalLayoutGroup>().childControlWidth = true;
 		}
@@ -71,11 +70,10 @@ namespace Swing.ELRIVIO
 		IEnumerator Disappear()
 		{
 			disappeared = true;
-			Coroutine disappearing = this.Process<float>(1, 0, (a, b) =>
+			yield return this.Process<float>(1, 0, (t, args) =>
 			{
-				canvasGroup.alpha = 1 - a;
+				canvasGroup.alpha = 1 - t;
 			});
-			yield return disappearing;
 		}
 
 		public void OnDisplayedAllText()
