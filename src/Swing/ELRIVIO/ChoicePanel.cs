@@ -288,19 +288,19 @@ public class ChoicePanel : MonoBehaviour
         inventoryInsertCoroutine = StartCoroutine (UI_ShowInventoryInsert(0.2f, _choice, insert));
     }
 
-    private void SpecificObjectSFX(AttributeDatabase a)
+    private void SpecificObjectSFX(AttributeDatabase _obj)
     {
         // The first matching attribute wins: fauna, then metallic, then wooden. Each path must
         // return a boxed bool or the cast throws.
-        if ((bool)a.GetValueFromPath("attributes.fauna"))
+        if ((bool)_obj.GetValueFromPath("attributes.fauna"))
         {
             AudioManager.PlaySFX("selectItemAnimal");
         }
-        else if((bool)a.GetValueFromPath("attributes.metallic"))
+        else if((bool)_obj.GetValueFromPath("attributes.metallic"))
         {
             AudioManager.PlaySFX("selectItemMetallic");
         }
-        else if((bool)a.GetValueFromPath("attributes.wooden"))
+        else if((bool)_obj.GetValueFromPath("attributes.wooden"))
         {
             AudioManager.PlaySFX("selectItemWooden");
         }

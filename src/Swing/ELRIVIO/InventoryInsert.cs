@@ -81,11 +81,11 @@ namespace Swing.ELRIVIO
             int columnCount = Mathf.CeilToInt(objectCount / 2f);
             // Each shift moves four columns; with 10 columns a shift of 1 targets 4/6, about 0.67.
             // Up to four columns fit without scrolling, so the target stays 0.
-            float temporaryScrollTarget = columnCount <= 4 ? 0f : (columnShift * 4) / (float)(columnCount - 4);
+            float scrollTarget = columnCount <= 4 ? 0f : (columnShift * 4) / (float)(columnCount - 4);
 
             // Moves 5% of the remaining distance each frame, so the scroll eases in and its speed
             // depends on frame rate.
-            scroll.horizontalNormalizedPosition = Mathf.Lerp(scroll.horizontalNormalizedPosition, temporaryScrollTarget, 0.05f);
+            scroll.horizontalNormalizedPosition = Mathf.Lerp(scroll.horizontalNormalizedPosition, scrollTarget, 0.05f);
         }
 
         private void UpdateArrowButtons()

@@ -225,12 +225,12 @@ namespace Swing.ELRIVIO
 
         private void CenterNarrativePanel(bool onOff, float duration)
         {
-            Vector2 rpAtStart = currentNarrativeBlock.anchoredPosition;
+            Vector2 positionAtStart = currentNarrativeBlock.anchoredPosition;
             Vector2 target = onOff ? Vector2.zero : currentNarrativeBlockPosition;
 
             // Closing starts the move at once, while opening waits .5 seconds; the fade uses the
             // reverse delays.
-            this.Process(duration, onOff ? .5f : 0, CenterNarrativePanel_Step, narrativePanelMoveCurve, rpAtStart, target);
+            this.Process(duration, onOff ? .5f : 0, CenterNarrativePanel_Step, narrativePanelMoveCurve, positionAtStart, target);
         }
 
         private void FadeRunePanel(bool onOff, float duration)
@@ -318,9 +318,9 @@ namespace Swing.ELRIVIO
         /// Deferred because grab links need the last text instance, which exists only once all text
         /// is shown.
         /// </summary>
-        public void AddNewGrabPictoCreationToQueue(string _runename, string _grabbedWord, Action _choiceCallback)
+        public void AddNewGrabPictoCreationToQueue(string _runeName, string _grabbedWord, Action _choiceCallback)
         {
-            linkCreations.Enqueue(() => NewGrabPicto(_runename, _grabbedWord, _choiceCallback));
+            linkCreations.Enqueue(() => NewGrabPicto(_runeName, _grabbedWord, _choiceCallback));
         }
 
         public void ExecuteCreationQueue()
@@ -422,12 +422,12 @@ namespace Swing.ELRIVIO
 
             // Every whole-word occurrence outside tags and earlier links is wrapped, and the href
             // uses the link's name so the link table can match it.
-            string newTextstring = Toolkit.ReplaceWholeWord(narrativePanel.LastTextInstance.rawText, text, prefix + "<color=#ffffffff>" + "<a href=" + link.name + ">" + text + "</a></color>" + suffix);
+            string newText = Toolkit.ReplaceWholeWord(narrativePanel.LastTextInstance.rawText, text, prefix + "<color=#ffffffff>" + "<a href=" + link.name + ">" + text + "</a></color>" + suffix);
 
             // soberText keeps the text from before this link; with several links it holds the text
             // before the last one.
             narrativePanel.LastTextInstance.soberText = narrativePanel.LastTextInstance.rawText;
-            narrativePanel.LastTextInstance.rawText = newTextstring;
+            narrativePanel.LastTextInstance.rawText = newText;
 
             link.canvasScale = canvas.GetComponent<RectTransform>().lossyScale.x;
 

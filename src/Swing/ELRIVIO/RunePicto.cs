@@ -25,22 +25,22 @@ namespace Swing.ELRIVIO
         public RunePanel manager;
         bool clicking;
 
-        public void Init(string s)
+        public void Init(string _symbol)
         {
             rectTransform = GetComponent<RectTransform>();
             img = transform.GetChild(0).GetComponent<Image>();
 
             // An unknown symbol is logged and leaves the picto without a rune.
-            if (!Rune.finder.ContainsKey(s.ToLower()))
+            if (!Rune.finder.ContainsKey(_symbol.ToLower()))
             {
-                Debug.LogError("Couldn't find " + s);
+                Debug.LogError("Couldn't find " + _symbol);
                 return;
             }
                 
 
-            rune = Rune.finder[s.ToLower()];
+            rune = Rune.finder[_symbol.ToLower()];
             
-            RefreshRotation(s);
+            RefreshRotation(_symbol);
             if(rune.sprite != null)
             {
                 img.sprite = rune.sprite;
@@ -53,11 +53,11 @@ namespace Swing.ELRIVIO
             transform.eulerAngles = Vector3.forward * 90 * state * (4 / rune.meanings.Length);
         }
 
-        void RefreshRotation(string s)
+        void RefreshRotation(string _meaning)
         {
             for (int i = 0; i < rune.meanings.Length; i++)
             {
-                if(s == rune.meanings[i])
+                if(_meaning == rune.meanings[i])
                 {
                     state = i;
                 }

@@ -36,7 +36,7 @@ namespace Swing.ELRIVIO
 			// runs.
 			startGroup.interactable = false;
 			startGroup.blocksRaycasts = false;
-			return this.Process<bool>(0.1f, 0, (t, j) =>
+			return this.Process<bool>(0.1f, 0, (t, args) =>
 			{
 				startGroup.alpha = 1 - t;
 				loadingScreen.alpha = 1 - t;
@@ -47,7 +47,7 @@ namespace Swing.ELRIVIO
 		{
 			startGroup.interactable = false;
 			startGroup.blocksRaycasts = false;
-			return this.Process<bool>(0.1f, 0, (t, j) =>
+			return this.Process<bool>(0.1f, 0, (t, args) =>
 			{
 				loadingScreen.alpha = t;
 			});

@@ -78,14 +78,14 @@ namespace Swing.ELRIVIO
 
             for (var i = 0; i < transitions.Length; i++)
             {
-                var _type = (TransitionType) i;
-                var _name = _type.ToString();
+                var slotType = (TransitionType) i;
+                var slotName = slotType.ToString();
                 // Each slot's name and type are reset to match its index, so the inspector shows
                 // which enum value the slot serves.
-                if (_type != transitions[i].type || transitions[i].name != _name)
+                if (slotType != transitions[i].type || transitions[i].name != slotName)
                 {
-                    transitions[i].type = _type;
-                    transitions[i].name = _name;
+                    transitions[i].type = slotType;
+                    transitions[i].name = slotName;
                 }
             }
         }
