@@ -511,13 +511,13 @@ namespace Swing.ELRIVIO
 
             // The loop sound is stopped up to 0.1 s before the reveal ends. For short reveals it
             // is stopped at the start of the reveal.
-            float dur = Mathf.Min(0.100f, duration);
+            float soundStopLead = Mathf.Min(0.100f, duration);
             textAppearCoroutine = StartCoroutine(TextAppearSFX(delay, duration, shaderCharCount, skippedCharCount));
 
             textSoundCoroutine = this.Schedule(delegate
             {
                 TextAppearStopSound();
-            }, delay + duration - dur);
+            }, delay + duration - soundStopLead);
         }
 
         /// <summary>
