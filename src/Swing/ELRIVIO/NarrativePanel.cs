@@ -238,9 +238,9 @@ namespace Swing.ELRIVIO
             {
                 // The regular material replaces the reveal material on all existing text, so
                 // earlier text no longer follows the cross-fade offset.
-                foreach (TextWithEvents tansp in tb.GetComponentsInChildren<TextWithEvents>())
+                foreach (TextWithEvents textContent in tb.GetComponentsInChildren<TextWithEvents>())
                 {
-                    tansp.material = tb.regularMat;
+                    textContent.material = tb.regularMat;
                 }
             }
 
@@ -284,7 +284,7 @@ namespace Swing.ELRIVIO
 
             // Once the panel is taller than 1.5 screen heights, the oldest box is destroyed. Only
             // one box is removed per call; if it was new in this pass, it no longer counts as new.
-            if (newContentHeight > 0f && narrativePanel.rect.yMax > ((float)Screen.height) * 1.5f)
+            if (newContentHeight > 0f && narrativePanel.rect.yMax > Screen.height * 1.5f)
             {
                 TextBox tb = textBoxes[0];
                 textBoxes.Remove(tb);
@@ -317,7 +317,6 @@ namespace Swing.ELRIVIO
             // The newest newTextBoxesCount entries are the boxes created since the last refresh.
             // These are the boxes that fade in.
             List<CanvasGroup> newTextBoxesCanvas = textBoxes.GetRange(textBoxes.Count - newTextBoxesCount, newTextBoxesCount).ConvertAll(a => a.GetComponent<CanvasGroup>());
-            List<RectTransform> newTextBoxesRect = textBoxes.GetRange(textBoxes.Count - newTextBoxesCount, newTextBoxesCount).ConvertAll(a => a.GetComponent<RectTransform>());
             this.Process(slideDuration, 0f, NewContentFade_Step, this.fadeCurve, newTextBoxesCanvas);
 
             // Links are shown by swapping in rawText, which carries the anchor markup added by
@@ -347,9 +346,9 @@ namespace Swing.ELRIVIO
         {
             foreach (TextBox tb in textBoxes)
             {
-                foreach (TextWithEvents tansp in tb.GetComponentsInChildren<TextWithEvents>())
+                foreach (TextWithEvents textContent in tb.GetComponentsInChildren<TextWithEvents>())
                 {
-                    tansp.material = tb.regularMat;
+                    textContent.material = tb.regularMat;
                 }
             }
 
@@ -428,7 +427,6 @@ namespace Swing.ELRIVIO
             List<GameObject> textboxes = new List<GameObject>();
             List<LayoutElement> sizingLayoutElements = new List<LayoutElement>();
             List<LayoutElement> spacingLayoutElements = new List<LayoutElement>();
-            List<CanvasGroup> textBoxesCanvas = textBoxes.ConvertAll(a => a.GetComponent<CanvasGroup>());
 
             List<float> minheights = new List<float>();
 
@@ -513,13 +511,13 @@ namespace Swing.ELRIVIO
 
             // The loop sound is stopped up to 0.1 s before the reveal ends. For short reveals it
             // is stopped at the start of the reveal.
-            float dur = Mathf.Min(0.100f, duration);
+            float soundStopLead = Mathf.Min(0.100f, duration);
             textAppearCoroutine = StartCoroutine(TextAppearSFX(delay, duration, shaderCharCount, skippedCharCount));
 
             textSoundCoroutine = this.Schedule(delegate
             {
                 TextAppearStopSound();
-            }, delay + duration - dur);
+            }, delay + duration - soundStopLead);
         }
 
         /// <summary>
@@ -648,8 +646,8 @@ namespace Swing.ELRIVIO
         {
             while (contentCreations.Count > 0)
             {
-                Func<TextWithEvents> a = contentCreations.Dequeue();
-                a();
+                Func<TextWithEvents> contentCreation = contentCreations.Dequeue();
+                contentCreation();
             }
         }
 
@@ -715,7 +713,6 @@ namespace Swing.ELRIVIO
 
             GameObject boxPrefab = textBoxPrefab;
             GameObject boxContentPrefab = textBoxContentPrefab;
-            bool newTextBox = false;
 
             if (_character != null)
             {
@@ -728,23 +725,23 @@ namespace Swing.ELRIVIO
             bool createNewBox = _character != null || _character != lastCharacter || currentTextBox == null || forceNewBox == true;
             if (createNewBox == true)
             {
-                GameObject newTextBox3D = Instantiate(boxPrefab, Vector3.zero, Quaternion.identity);
-                newTextBox3D.transform.SetParent(narrativePanel.transform, false);
+                GameObject newTextBoxObject = Instantiate(boxPrefab, Vector3.zero, Quaternion.identity);
+                newTextBoxObject.transform.SetParent(narrativePanel.transform, false);
 
                 if (_character != null)
                 {
-                    GameObject _textBox3D = Instantiate(_character.template.textBoxPrefab);
-                    _textBox3D.transform.SetParent(newTextBox3D.transform, false);
+                    GameObject characterBoxObject = Instantiate(_character.template.textBoxPrefab);
+                    characterBoxObject.transform.SetParent(newTextBoxObject.transform, false);
                     if (_character.template.alignDialogLeft == true)
                     {
-                        _textBox3D.transform.SetAsFirstSibling();
+                        characterBoxObject.transform.SetAsFirstSibling();
                     }
-                    newTextBox3D = _textBox3D;
+                    newTextBoxObject = characterBoxObject;
                 }
 
                 // For dialogue this is the character's inner box. The outer row holds it next to
                 // any other children, and its order depends on alignDialogLeft.
-                currentTextBox = newTextBox3D.GetComponentInChildren<Image>().GetComponent<TextBox>();
+                currentTextBox = newTextBoxObject.GetComponentInChildren<Image>().GetComponent<TextBox>();
 
                 if (_character != null)
                 {
@@ -752,7 +749,7 @@ namespace Swing.ELRIVIO
                     imageRenderers.ForEach(a => a.color = _character.template.boxTint);
                 }
 
-                textBoxes.Add(newTextBox3D.GetComponent<TextBox>());
+                textBoxes.Add(newTextBoxObject.GetComponent<TextBox>());
 
                 newTextBoxesCount++;
             }
@@ -768,23 +765,23 @@ namespace Swing.ELRIVIO
                     spacing.minHeight = narrativeSpacing;
                 }
             }
-            GameObject text_o = Instantiate(boxContentPrefab);
-            text_o.name = "TextContent";
-            text_o.transform.SetParent(currentTextBox.transform, false);
-            text_o.transform.localScale = Vector3.one;
+            GameObject contentObject = Instantiate(boxContentPrefab);
+            contentObject.name = "TextContent";
+            contentObject.transform.SetParent(currentTextBox.transform, false);
+            contentObject.transform.localScale = Vector3.one;
 
-            TextWithEvents tansp = text_o.GetComponent<TextWithEvents>();
-            tansp.text = _text;
-            tansp.rawText = _text;
-            tansp.material.SetFloat("_CrossFadeOffset", 0f);
+            TextWithEvents textContent = contentObject.GetComponent<TextWithEvents>();
+            textContent.text = _text;
+            textContent.rawText = _text;
+            textContent.material.SetFloat("_CrossFadeOffset", 0f);
 
             if (_character != null)
             {
-                tansp.ApplyFontStyle(_character.template.fontStyle);
-                tansp.color = _character.template.fontColor;
+                textContent.ApplyFontStyle(_character.template.fontStyle);
+                textContent.color = _character.template.fontColor;
             }
 
-            lastTextInstance = tansp;
+            lastTextInstance = textContent;
             lastCharacter = _character;
 
             // Only text appended to a box from an earlier refresh counts as enlarging. Text in a
@@ -795,12 +792,12 @@ namespace Swing.ELRIVIO
                 {
                     if (currentTextBox.NewlyCreated == false)
                     {
-                        enlargingTextContents.Add(tansp);
+                        enlargingTextContents.Add(textContent);
                     }
                 }
             }
 
-            return tansp;
+            return textContent;
         }
 
 
@@ -843,8 +840,7 @@ namespace Swing.ELRIVIO
         /// </summary>
         public Dealboard CreateDealboard()
         {
-            Dealboard d = Instantiate(dealboardPrefab, canvas.transform, false);
-            return d;
+            return Instantiate(dealboardPrefab, canvas.transform, false);
         }
 
         /// <summary>
@@ -940,9 +936,9 @@ namespace Swing.ELRIVIO
             /// <summary>
             /// The first argument is stored as the number of characters in the run.
             /// </summary>
-            public TextAppearInstruction(int _charId, bool _isVisibleText)
+            public TextAppearInstruction(int _charCount, bool _isVisibleText)
             {
-                charCount = _charId;
+                charCount = _charCount;
                 isVisibleText = _isVisibleText;
             }
         }
