@@ -459,7 +459,3 @@ namespace Swing.Tools
         }
     }
 }
-
-// Imported by Item.cs and InkParser.cs; none of the game's own classes live in these two.
-namespace Swing.Tool { }
-namespace Swing.Rune { }

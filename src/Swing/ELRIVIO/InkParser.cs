@@ -2,7 +2,6 @@ using Ink.Runtime;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
-using Swing.Rune;
 
 namespace Swing.ELRIVIO
 {

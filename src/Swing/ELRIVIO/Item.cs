@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Swing.Tool;
 using UnityEngine;
 
 namespace Swing.ELRIVIO
